@@ -83,7 +83,7 @@ namespace LanteDex.WordFrame.Install.IO
                 Tracer.WriteLine("Execute check for minRequiredInstallerVersion.");
                 string minRequiredInstallerVersion = this.PresetsXmlDocument.Root.Attribute("minRequiredInstallerVersion").Value;
                 int intMinReqInsVer = Int32.Parse(minRequiredInstallerVersion);
-                if (intMinReqInsVer < RequiredInstallerVersion)
+                if (intMinReqInsVer > RequiredInstallerVersion)
                 {
                     throw new Exception("Download new version of WordFrame Integra installer.");
                 }

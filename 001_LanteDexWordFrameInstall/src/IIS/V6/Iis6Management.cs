@@ -354,6 +354,50 @@ namespace LanteDex.WordFrame.Install.IIS.V6
         }
 
         /// <summary>
+        /// Determines whether the specified application path is available.
+        /// </summary>
+        /// <param name="siteName">Name of the site.</param>
+        /// <param name="applicationPath">The application path.</param>
+        /// <returns>
+        ///   <c>true</c> if the specified application path is available; otherwise, <c>false</c>.
+        /// </returns>
+        public override bool IsAvailableApplication(string siteName, string applicationPath)
+        {
+            // As in Iis7Management, a missing site counts as available.
+            IisSite site = IisSite.Find(siteName);
+
+            if (site == null)
+            {
+                return true;
+            }
+
+            if (applicationPath.StartsWith("/"))
+            {
+                applicationPath = applicationPath.Substring(1);
+            }
+
+            string applicationFullPath = "IIS://LocalHost/W3SVC/" + site.Id + "/Root";
+
+            if (!String.IsNullOrEmpty(applicationPath))
+            {
+                applicationFullPath = applicationFullPath + "/" + applicationPath;
+            }
+
+            DirectoryEntry dirEntry = new DirectoryEntry(applicationFullPath);
+
+            // As in IsAvailableVirtualDirectory, a path that binds is taken.
+            try
+            {
+                IADs application = (IADs) dirEntry.NativeObject;
+                return false;
+            }
+            catch(Exception)
+            {
+                return true;
+            }
+        }
+
+        /// <summary>
         /// Determines whether the specified applicationPath is available.
         /// </summary>
         /// <param name="siteName">Name of the site.</param>

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using LanteDex.WordFrame.Install.UI.Components;
 
 namespace LanteDex.WordFrame.Install.UI.Controls
 {

@@ -30,8 +30,8 @@ namespace LanteDex.WordFrame.Install.UI.Steps
         {
             Form = form;
 
-            Form.ShowButtons(Controls.InstallerButtonType.Cancel, Controls.InstallerButtonType.Back, Controls.InstallerButtonType.Next);
-            Form.EnableButtons(Controls.InstallerButtonType.Cancel, Controls.InstallerButtonType.Back, Controls.InstallerButtonType.Next);
+            Form.ShowButtons(UI.Controls.InstallerButtonType.Cancel, UI.Controls.InstallerButtonType.Back, UI.Controls.InstallerButtonType.Next);
+            Form.EnableButtons(UI.Controls.InstallerButtonType.Cancel, UI.Controls.InstallerButtonType.Back, UI.Controls.InstallerButtonType.Next);
 
             base.Initialize(form, workflowAction);
         }

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using LanteDex.WordFrame.Install.UI.Controls;
-using LanteDex.WordFrame.Install.UI.Properties;
 
 namespace LanteDex.WordFrame.Install.UI.Steps
 {

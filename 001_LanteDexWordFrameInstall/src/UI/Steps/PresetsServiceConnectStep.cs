@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using LanteDex.WordFrame.Install.UI.Controls;
 using LanteDex.WordFrame.Install.IO;
 using LanteDex.WordFrame.Install.UI.Steps;
-using LanteDex.WordFrame.Install.Data;
 
 namespace LanteDex.WordFrame.Install.UI.Steps
 {

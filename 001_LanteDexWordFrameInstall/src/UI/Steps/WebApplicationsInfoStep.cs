@@ -1,6 +1,5 @@
 using LanteDex.WordFrame.Install.IIS;
 using LanteDex.WordFrame.Install.Properties;
-using LanteDex.WordFrame.Install.Steps;
 using LanteDex.WordFrame.Install.UI.Controls;
 using LanteDex.WordFrame.Install.UI.Steps;
 using System.Collections.Generic;
