@@ -16,7 +16,7 @@ fi
 "$stubs/setup.sh" > /dev/null
 "$stubs/repository/make-repository.sh"
 if ! up "$WF_REPO_PORT"; then
-    nohup python3 -m http.server "$WF_REPO_PORT" --bind 127.0.0.1 --directory "$WF_SCRATCH/repository" \
+    nohup python3 -m http.server "$WF_REPO_PORT" --bind 127.0.0.1 --directory "$WF_REPOSITORY" \
         > "$WF_SCRATCH/logs/repository.log" 2>&1 &
     wait_up "$WF_REPO_PORT"
 fi

@@ -6,16 +6,20 @@ set -eu
 . "$(dirname "$0")/../env.sh"
 root=$(dirname "$stubs")
 version=${1:-$WF_AGENT_VERSION}
-out=$WF_SCRATCH/repository
+out=$WF_REPOSITORY
 url=http://127.0.0.1:$WF_REPO_PORT
 mkdir -p "$out"
 
-# The agent stand-in, built with its version as file version, zipped for UpdateAgentSetup.
-dotnet build "$stubs/agent/LanteDex.WordFrame.Agent.csproj" -nologo -v q -p:AgentVersion="$version" \
-    --artifacts-path "$WF_SCRATCH/agent-build/$version" >/dev/null
-python3 -c 'import sys, zipfile; z = zipfile.ZipFile(sys.argv[1], "w", zipfile.ZIP_DEFLATED); z.write(sys.argv[2], "LanteDex.WordFrame.Agent.exe"); z.close()' \
-    "$out/agent.zip" "$WF_SCRATCH/agent-build/$version/bin/LanteDex.WordFrame.Agent/debug/LanteDex.WordFrame.Agent.exe"
-printf '<agent version="%s">\n  <location>%s/agent.zip</location>\n</agent>\n' "$version" "$url" > "$out/agent.xml"
+# The agent stand-in, built with its version as file version and zipped for UpdateAgentSetup; the next
+# version's zip is made too, for announcing an update.
+for v in "$version" $((version + 1)); do
+    exe=$WF_SCRATCH/agent-build/$v/bin/LanteDex.WordFrame.Agent/debug/LanteDex.WordFrame.Agent.exe
+    [ -f "$exe" ] || dotnet build "$stubs/agent/LanteDex.WordFrame.Agent.csproj" -nologo -v q -p:AgentVersion="$v" \
+        --artifacts-path "$WF_SCRATCH/agent-build/$v" >/dev/null
+    python3 -c 'import sys, zipfile; z = zipfile.ZipFile(sys.argv[1], "w", zipfile.ZIP_DEFLATED); z.write(sys.argv[2], "LanteDex.WordFrame.Agent.exe"); z.close()' \
+        "$out/agent-$v.zip" "$exe"
+done
+printf '<agent version="%s">\n  <location>%s/agent-%s.zip</location>\n</agent>\n' "$version" "$url" "$version" > "$out/agent.xml"
 
 # Two templates from the sample core database, made once.
 example=$root/002_LanteDexWordFramePresets/example/bin/Debug/net48/LanteDex.WordFrame.Presets.Example.exe

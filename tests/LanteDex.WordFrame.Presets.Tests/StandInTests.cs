@@ -2,6 +2,8 @@ using System;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using LanteDex.WordFrame.Install;
 using System.Xml.Linq;
 using Xunit;
 
@@ -99,6 +101,28 @@ namespace LanteDex.WordFrame.Presets.Tests
             }
             Assert.NotEqual(XDocument.Load(Path.Combine(work, "site", "web.config")).Descendants("machineKey").Single().Attribute("validationKey").Value,
                 XDocument.Load(Path.Combine(work, "core", "web.config")).Descendants("machineKey").Single().Attribute("validationKey").Value);
+        }
+
+        [Fact]
+        public void NewLoginFromTheInstallerIsUsedByTheRestore()
+        {
+            string login = "wf" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            DatabaseSettings settings = new DatabaseSettings
+            {
+                SqlServer = "127.0.0.1," + (Environment.GetEnvironmentVariable("WF_SQL_PORT") ?? "14330"),
+                Username = "sa",
+                Password = Environment.GetEnvironmentVariable("WF_SA_PASSWORD") ?? "StandIn-sa-1",
+                NewUserUsername = login,
+                NewUserPassword = "New-login-1"
+            };
+            typeof(Installer).GetMethod("CreateNewSysAdminDBUser", BindingFlags.Static | BindingFlags.NonPublic)
+                .Invoke(null, new object[] { settings.ConnectionString, login, settings.NewUserPassword });
+
+            CreateLoadAndRestore(work, login + "_", settings.NewUserConnectionString);
+
+            Assert.Contains("User ID=" + login, (string)Scalar(ConnectionString(login + "_WordFrameCore", login, "New-login-1"),
+                "SELECT connection_string FROM wf_sql_connection_string"));
+            Assert.Throws<SqlException>(() => Scalar(ConnectionString("master", login, "wrong-password"), "SELECT 1"));
         }
     }
 }

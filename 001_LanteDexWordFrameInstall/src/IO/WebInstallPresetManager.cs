@@ -79,6 +79,7 @@ namespace LanteDex.WordFrame.Install.IO
 
                 Stream stream = request.GetResponse().GetResponseStream();
                 this.PresetsXmlDocument = XDocument.Parse(new StreamReader(stream).ReadToEnd());
+                stream.Close();
 
                 Tracer.WriteLine("Execute check for minRequiredInstallerVersion.");
                 string minRequiredInstallerVersion = this.PresetsXmlDocument.Root.Attribute("minRequiredInstallerVersion").Value;
@@ -193,6 +194,7 @@ namespace LanteDex.WordFrame.Install.IO
 
                                 localStream.Write(buffer, 0, bytesReceived);
                             }
+                            webResponse.Close();
                         }
                         finally
                         {

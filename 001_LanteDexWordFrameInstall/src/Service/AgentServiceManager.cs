@@ -190,6 +190,7 @@ namespace LanteDex.WordFrame.Install.Service
 
                 var contentStream = request.GetResponse().GetResponseStream();
                 var reader = new StreamReader(contentStream).ReadToEnd();
+                contentStream.Close();
                 var document = XDocument.Parse(reader);
 
                 Tracer.WriteLine("The latest WordFrame agent service information has been downloaded successfully.");
@@ -260,6 +261,7 @@ namespace LanteDex.WordFrame.Install.Service
             {
                 outputStream.Write(buffer, 0, bytes);
             }
+            response.Close();
         }
 
         #endregion

@@ -200,7 +200,7 @@ namespace LanteDex.WordFrame.Install.UI.Steps
                 // No button can be used while the server is being tried.
                 Form.EnableButtons();
                 // The connection is tried on the UI thread, so the panel is painted before.
-                Refresh();
+                Application.DoEvents();
             }
             else
             {
@@ -229,25 +229,25 @@ namespace LanteDex.WordFrame.Install.UI.Steps
 
         private void InitializeComponent()
         {
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(DatabaseInfoStep));
-            this.label1 = new System.Windows.Forms.Label();
-            this.tbxSqlServer = new System.Windows.Forms.TextBox();
-            this.grpLogin = new System.Windows.Forms.GroupBox();
-            this.label2 = new System.Windows.Forms.Label();
-            this.tbxUsername = new System.Windows.Forms.TextBox();
-            this.label3 = new System.Windows.Forms.Label();
-            this.tbxPassword = new System.Windows.Forms.TextBox();
-            this.label4 = new System.Windows.Forms.Label();
-            this.tbxDatabasePrefix = new System.Windows.Forms.TextBox();
-            this.grpNewUser = new System.Windows.Forms.GroupBox();
-            this.cbxCreateNewUser = new System.Windows.Forms.CheckBox();
-            this.label5 = new System.Windows.Forms.Label();
-            this.tbxNewUserUsername = new System.Windows.Forms.TextBox();
-            this.label6 = new System.Windows.Forms.Label();
-            this.tbxNewUserPassword = new System.Windows.Forms.TextBox();
-            this.picBoxValidating = new System.Windows.Forms.PictureBox();
-            this.lblValidating = new System.Windows.Forms.Label();
-            ((System.ComponentModel.ISupportInitialize)(this.picBoxValidating)).BeginInit();
+            ComponentResourceManager resources = new ComponentResourceManager(typeof(DatabaseInfoStep));
+            this.label1 = new Label();
+            this.tbxSqlServer = new TextBox();
+            this.grpLogin = new GroupBox();
+            this.label2 = new Label();
+            this.tbxUsername = new TextBox();
+            this.label3 = new Label();
+            this.tbxPassword = new TextBox();
+            this.label4 = new Label();
+            this.tbxDatabasePrefix = new TextBox();
+            this.grpNewUser = new GroupBox();
+            this.cbxCreateNewUser = new CheckBox();
+            this.label5 = new Label();
+            this.tbxNewUserUsername = new TextBox();
+            this.label6 = new Label();
+            this.tbxNewUserPassword = new TextBox();
+            this.picBoxValidating = new PictureBox();
+            this.lblValidating = new Label();
+            ((ISupportInitialize)(this.picBoxValidating)).BeginInit();
             this.grpLogin.SuspendLayout();
             this.grpNewUser.SuspendLayout();
             this.SuspendLayout();
@@ -255,33 +255,33 @@ namespace LanteDex.WordFrame.Install.UI.Steps
             // label1
             // 
             this.label1.AutoSize = true;
-            this.label1.BackColor = System.Drawing.Color.Transparent;
-            this.label1.Font = new System.Drawing.Font("Arial", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.label1.Location = new System.Drawing.Point(211, 5);
+            this.label1.BackColor = Color.Transparent;
+            this.label1.Font = new Font("Arial", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
+            this.label1.Location = new Point(211, 5);
             this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(61, 14);
+            this.label1.Size = new Size(61, 14);
             this.label1.TabIndex = 10;
             this.label1.Text = "SQL server";
             // 
             // tbxSqlServer
             // 
-            this.tbxSqlServer.Location = new System.Drawing.Point(214, 21);
+            this.tbxSqlServer.Location = new Point(214, 21);
             this.tbxSqlServer.Name = "tbxSqlServer";
-            this.tbxSqlServer.Size = new System.Drawing.Size(389, 20);
+            this.tbxSqlServer.Size = new Size(389, 20);
             this.tbxSqlServer.TabIndex = 0;
             this.tbxSqlServer.Text = "(local)";
             // 
             // grpLogin
             // 
-            this.grpLogin.BackColor = System.Drawing.Color.Transparent;
+            this.grpLogin.BackColor = Color.Transparent;
             this.grpLogin.Controls.Add(this.label2);
             this.grpLogin.Controls.Add(this.tbxUsername);
             this.grpLogin.Controls.Add(this.label3);
             this.grpLogin.Controls.Add(this.tbxPassword);
-            this.grpLogin.Font = new System.Drawing.Font("Arial", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.grpLogin.Location = new System.Drawing.Point(214, 50);
+            this.grpLogin.Font = new Font("Arial", 9F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
+            this.grpLogin.Location = new Point(214, 50);
             this.grpLogin.Name = "grpLogin";
-            this.grpLogin.Size = new System.Drawing.Size(389, 66);
+            this.grpLogin.Size = new Size(389, 66);
             this.grpLogin.TabIndex = 1;
             this.grpLogin.TabStop = false;
             this.grpLogin.Text = "SQL server login (needs rights to restore databases)";
@@ -289,71 +289,71 @@ namespace LanteDex.WordFrame.Install.UI.Steps
             // label2
             // 
             this.label2.AutoSize = true;
-            this.label2.BackColor = System.Drawing.Color.Transparent;
-            this.label2.Font = new System.Drawing.Font("Arial", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.label2.Location = new System.Drawing.Point(3, 18);
+            this.label2.BackColor = Color.Transparent;
+            this.label2.Font = new Font("Arial", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
+            this.label2.Location = new Point(3, 18);
             this.label2.Name = "label2";
-            this.label2.Size = new System.Drawing.Size(33, 14);
+            this.label2.Size = new Size(33, 14);
             this.label2.TabIndex = 10;
             this.label2.Text = "Login";
             // 
             // tbxUsername
             // 
-            this.tbxUsername.Location = new System.Drawing.Point(6, 34);
+            this.tbxUsername.Location = new Point(6, 34);
             this.tbxUsername.Name = "tbxUsername";
-            this.tbxUsername.Size = new System.Drawing.Size(180, 21);
+            this.tbxUsername.Size = new Size(180, 21);
             this.tbxUsername.TabIndex = 0;
             this.tbxUsername.Text = "sa";
             // 
             // label3
             // 
             this.label3.AutoSize = true;
-            this.label3.BackColor = System.Drawing.Color.Transparent;
-            this.label3.Font = new System.Drawing.Font("Arial", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.label3.Location = new System.Drawing.Point(197, 18);
+            this.label3.BackColor = Color.Transparent;
+            this.label3.Font = new Font("Arial", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
+            this.label3.Location = new Point(197, 18);
             this.label3.Name = "label3";
-            this.label3.Size = new System.Drawing.Size(53, 14);
+            this.label3.Size = new Size(53, 14);
             this.label3.TabIndex = 11;
             this.label3.Text = "Password";
             // 
             // tbxPassword
             // 
-            this.tbxPassword.Location = new System.Drawing.Point(200, 34);
+            this.tbxPassword.Location = new Point(200, 34);
             this.tbxPassword.Name = "tbxPassword";
             this.tbxPassword.PasswordChar = '*';
-            this.tbxPassword.Size = new System.Drawing.Size(180, 21);
+            this.tbxPassword.Size = new Size(180, 21);
             this.tbxPassword.TabIndex = 1;
             // 
             // label4
             // 
             this.label4.AutoSize = true;
-            this.label4.BackColor = System.Drawing.Color.Transparent;
-            this.label4.Font = new System.Drawing.Font("Arial", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.label4.Location = new System.Drawing.Point(211, 122);
+            this.label4.BackColor = Color.Transparent;
+            this.label4.Font = new Font("Arial", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
+            this.label4.Location = new Point(211, 122);
             this.label4.Name = "label4";
-            this.label4.Size = new System.Drawing.Size(190, 14);
+            this.label4.Size = new Size(190, 14);
             this.label4.TabIndex = 11;
             this.label4.Text = "Database names prefix (not required)";
             // 
             // tbxDatabasePrefix
             // 
-            this.tbxDatabasePrefix.Location = new System.Drawing.Point(214, 138);
+            this.tbxDatabasePrefix.Location = new Point(214, 138);
             this.tbxDatabasePrefix.Name = "tbxDatabasePrefix";
-            this.tbxDatabasePrefix.Size = new System.Drawing.Size(389, 20);
+            this.tbxDatabasePrefix.Size = new Size(389, 20);
             this.tbxDatabasePrefix.TabIndex = 2;
             // 
             // grpNewUser
             // 
-            this.grpNewUser.BackColor = System.Drawing.Color.Transparent;
+            this.grpNewUser.BackColor = Color.Transparent;
             this.grpNewUser.Controls.Add(this.cbxCreateNewUser);
             this.grpNewUser.Controls.Add(this.label5);
             this.grpNewUser.Controls.Add(this.tbxNewUserUsername);
             this.grpNewUser.Controls.Add(this.label6);
             this.grpNewUser.Controls.Add(this.tbxNewUserPassword);
-            this.grpNewUser.Font = new System.Drawing.Font("Arial", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.grpNewUser.Location = new System.Drawing.Point(214, 168);
+            this.grpNewUser.Font = new Font("Arial", 9F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
+            this.grpNewUser.Location = new Point(214, 168);
             this.grpNewUser.Name = "grpNewUser";
-            this.grpNewUser.Size = new System.Drawing.Size(389, 95);
+            this.grpNewUser.Size = new Size(389, 95);
             this.grpNewUser.TabIndex = 3;
             this.grpNewUser.TabStop = false;
             this.grpNewUser.Text = "New login for the WordFrame databases";
@@ -361,9 +361,9 @@ namespace LanteDex.WordFrame.Install.UI.Steps
             // cbxCreateNewUser
             // 
             this.cbxCreateNewUser.AutoSize = true;
-            this.cbxCreateNewUser.Location = new System.Drawing.Point(6, 20);
+            this.cbxCreateNewUser.Location = new Point(6, 20);
             this.cbxCreateNewUser.Name = "cbxCreateNewUser";
-            this.cbxCreateNewUser.Size = new System.Drawing.Size(240, 19);
+            this.cbxCreateNewUser.Size = new Size(240, 19);
             this.cbxCreateNewUser.TabIndex = 0;
             this.cbxCreateNewUser.Text = "Create a new SQL server login";
             this.cbxCreateNewUser.UseVisualStyleBackColor = true;
@@ -372,69 +372,69 @@ namespace LanteDex.WordFrame.Install.UI.Steps
             // label5
             // 
             this.label5.AutoSize = true;
-            this.label5.BackColor = System.Drawing.Color.Transparent;
-            this.label5.Font = new System.Drawing.Font("Arial", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.label5.Location = new System.Drawing.Point(3, 46);
+            this.label5.BackColor = Color.Transparent;
+            this.label5.Font = new Font("Arial", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
+            this.label5.Location = new Point(3, 46);
             this.label5.Name = "label5";
-            this.label5.Size = new System.Drawing.Size(33, 14);
+            this.label5.Size = new Size(33, 14);
             this.label5.TabIndex = 10;
             this.label5.Text = "Login";
             // 
             // tbxNewUserUsername
             // 
             this.tbxNewUserUsername.Enabled = false;
-            this.tbxNewUserUsername.Location = new System.Drawing.Point(6, 62);
+            this.tbxNewUserUsername.Location = new Point(6, 62);
             this.tbxNewUserUsername.Name = "tbxNewUserUsername";
-            this.tbxNewUserUsername.Size = new System.Drawing.Size(180, 21);
+            this.tbxNewUserUsername.Size = new Size(180, 21);
             this.tbxNewUserUsername.TabIndex = 1;
             // 
             // label6
             // 
             this.label6.AutoSize = true;
-            this.label6.BackColor = System.Drawing.Color.Transparent;
-            this.label6.Font = new System.Drawing.Font("Arial", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.label6.Location = new System.Drawing.Point(197, 46);
+            this.label6.BackColor = Color.Transparent;
+            this.label6.Font = new Font("Arial", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
+            this.label6.Location = new Point(197, 46);
             this.label6.Name = "label6";
-            this.label6.Size = new System.Drawing.Size(53, 14);
+            this.label6.Size = new Size(53, 14);
             this.label6.TabIndex = 11;
             this.label6.Text = "Password";
             // 
             // tbxNewUserPassword
             // 
             this.tbxNewUserPassword.Enabled = false;
-            this.tbxNewUserPassword.Location = new System.Drawing.Point(200, 62);
+            this.tbxNewUserPassword.Location = new Point(200, 62);
             this.tbxNewUserPassword.Name = "tbxNewUserPassword";
             this.tbxNewUserPassword.PasswordChar = '*';
-            this.tbxNewUserPassword.Size = new System.Drawing.Size(180, 21);
+            this.tbxNewUserPassword.Size = new Size(180, 21);
             this.tbxNewUserPassword.TabIndex = 2;
             // 
             // picBoxValidating
             // 
             this.picBoxValidating.Image = global::LanteDex.WordFrame.Install.Properties.Resources.loadingAnimation;
-            this.picBoxValidating.Location = new System.Drawing.Point(51, 196);
+            this.picBoxValidating.Location = new Point(51, 196);
             this.picBoxValidating.Name = "picBoxValidating";
-            this.picBoxValidating.Size = new System.Drawing.Size(54, 50);
+            this.picBoxValidating.Size = new Size(54, 50);
             this.picBoxValidating.TabIndex = 28;
             this.picBoxValidating.TabStop = false;
             this.picBoxValidating.Visible = false;
             // 
             // lblValidating
             // 
-            this.lblValidating.BackColor = System.Drawing.Color.Transparent;
-            this.lblValidating.Font = new System.Drawing.Font("Arial", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.lblValidating.Location = new System.Drawing.Point(17, 249);
+            this.lblValidating.BackColor = Color.Transparent;
+            this.lblValidating.Font = new Font("Arial", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
+            this.lblValidating.Location = new Point(17, 249);
             this.lblValidating.Name = "lblValidating";
-            this.lblValidating.Size = new System.Drawing.Size(130, 23);
+            this.lblValidating.Size = new Size(130, 23);
             this.lblValidating.TabIndex = 29;
             this.lblValidating.Text = "Validating. Please wait...";
-            this.lblValidating.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+            this.lblValidating.TextAlign = ContentAlignment.MiddleCenter;
             this.lblValidating.Visible = false;
             // 
             // DatabaseInfoStep
             // 
-            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.BackgroundImage = ((System.Drawing.Image)(resources.GetObject("$this.BackgroundImage")));
+            this.AutoScaleDimensions = new SizeF(6F, 13F);
+            this.AutoScaleMode = AutoScaleMode.Font;
+            this.BackgroundImage = ((Image)(resources.GetObject("$this.BackgroundImage")));
             this.Controls.Add(this.grpNewUser);
             this.Controls.Add(this.tbxDatabasePrefix);
             this.Controls.Add(this.label4);
@@ -444,8 +444,8 @@ namespace LanteDex.WordFrame.Install.UI.Steps
             this.Controls.Add(this.lblValidating);
             this.Controls.Add(this.picBoxValidating);
             this.Name = "DatabaseInfoStep";
-            this.Size = new System.Drawing.Size(658, 322);
-            ((System.ComponentModel.ISupportInitialize)(this.picBoxValidating)).EndInit();
+            this.Size = new Size(658, 322);
+            ((ISupportInitialize)(this.picBoxValidating)).EndInit();
             this.grpLogin.ResumeLayout(false);
             this.grpLogin.PerformLayout();
             this.grpNewUser.ResumeLayout(false);

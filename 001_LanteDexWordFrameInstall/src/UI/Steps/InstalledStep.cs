@@ -40,7 +40,7 @@ namespace LanteDex.WordFrame.Install.UI.Steps
             // 
             this.lblInstalled.AutoSize = true;
             this.lblInstalled.BackColor = Color.Transparent;
-            this.lblInstalled.Font = new Font("Arial", 9.75F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0)));
+            this.lblInstalled.Font = new Font("Arial", 9.75F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
             this.lblInstalled.Location = new Point(291, 135);
             this.lblInstalled.Name = "lblInstalled";
             this.lblInstalled.Size = new Size(341, 16);

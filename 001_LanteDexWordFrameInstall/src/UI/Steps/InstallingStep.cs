@@ -11,7 +11,7 @@ namespace LanteDex.WordFrame.Install.UI.Steps
         private IContainer components;
         private Label lblInstalling;
         private ProgressBar installProgress;
-        private Exception installationException;
+        protected Exception installationException;
 
         public InstallingStep()
         {
@@ -91,7 +91,7 @@ namespace LanteDex.WordFrame.Install.UI.Steps
 
         /// <summary>
         /// Raised through the synchronization context captured by RunWorkerAsync, so the exception
-        /// is rethrown there rather than on the worker thread.
+        /// goes to Application.ThreadException on the UI thread rather than on the worker thread.
         /// </summary>
         private void InstallCompleted( object sender, RunWorkerCompletedEventArgs e )
         {
@@ -100,7 +100,7 @@ namespace LanteDex.WordFrame.Install.UI.Steps
             if (installationException != null)
             {
                 //The installation exception should be handled by the wizard and not show an exception of this class
-                throw installationException;
+                Application.OnThreadException( installationException );
             }
             else
             {
@@ -109,7 +109,7 @@ namespace LanteDex.WordFrame.Install.UI.Steps
         }           
         
 
-        private void DoInstall( object obj, DoWorkEventArgs args )
+        protected virtual void DoInstall( object obj, DoWorkEventArgs args )
         {
             // Cleared on each run so a failure from an earlier run is not rethrown.
             installationException = null;
