@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using LanteDex.WordFrame.Install.UI;
 using LanteDex.WordFrame.Install.UI.Controls;
 using LanteDex.WordFrame.Install.UI.Steps;
@@ -77,6 +80,20 @@ namespace LanteDex.WordFrame.Install.Tests
         }
 
         [Fact]
+        public void StartChecksPassWhereIisAndAspNetAreFound()
+        {
+            // Against the Windows folder and IIS stand-ins (stubs/setup.sh places /inetsrv/inetinfo.exe).
+            // A failing check shows a message box, so the checks run on a thread of their own.
+            IisTests.UseScratchWindir();
+            bool passed = false;
+            var checks = new Thread(() => passed = (bool)typeof(Program).GetMethod("ValidateAllRequirements", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null));
+            checks.IsBackground = true;
+            checks.Start();
+
+            Assert.True(checks.Join(30000) && passed);
+        }
+
+        [Fact]
         public void FailureShowsTheLastStepOfTheChosenType()
         {
             installer.Settings.InstallType = InstallType.Local;
@@ -86,6 +103,39 @@ namespace LanteDex.WordFrame.Install.Tests
             Assert.IsType<InstallFailedStep>(Current);
             Assert.Same(Field<List<StepControl>>(installer, "localInstallStepControls").Last(), Current);
             Assert.Same(Current, Field<Panel>(form, "pnlStepControls").Controls[0]);
+        }
+
+        [Fact]
+        public void InstallStopsAtTheWindowsAccountsLookupAndShowsTheFailedStepWithTheLog()
+        {
+            // DoInstall enables ASP.NET and sets up the folders, where FileSystemManager looks up the
+            // Windows accounts through ADSI (WinNT://), which Mono can't serve. The failure goes from
+            // InstallingStep to Program's handler, which shows the failed step.
+            string applicationHostConfig = IisTests.UseScratchWindir();
+            installer.Settings.DirectorySettings.InstallFolder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            installer.Settings.IisSettings.InstanceName = "Demo";
+            var handler = (ThreadExceptionEventHandler)Delegate.CreateDelegate(typeof(ThreadExceptionEventHandler),
+                typeof(Program).GetMethod("UnhandledThreadException", BindingFlags.Static | BindingFlags.NonPublic));
+            Application.ThreadException += handler;
+            try
+            {
+                Current = Field<List<StepControl>>(installer, "webInstallStepControls").OfType<InstallingStep>().Single();
+                form.SetActiveStepControl(Current, InstallWorkflowAction.MoveForward);
+                for (DateTime end = DateTime.Now.AddSeconds(60); !(Current is InstallFailedStep) && DateTime.Now < end; )
+                {
+                    Application.DoEvents();
+                }
+            }
+            finally
+            {
+                Application.ThreadException -= handler;
+            }
+
+            Assert.IsType<InstallFailedStep>(Current);
+            Assert.Contains("Starting setup of the destination folders.", Field<TextBox>(Current, "tbxLog").Text);
+            string isapi = IntPtr.Size == 8 ? "Framework64" : "Framework\\";
+            Assert.Equal("true", XDocument.Load(applicationHostConfig).Descendants("add")
+                .Single(e => ((string)e.Attribute("path") ?? "").Contains(isapi)).Attribute("allowed").Value);
         }
 
         [Fact]

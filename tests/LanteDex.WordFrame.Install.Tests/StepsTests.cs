@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows.Forms;
 using LanteDex.WordFrame.Install.UI;
 using LanteDex.WordFrame.Install.UI.Steps;
@@ -25,6 +26,61 @@ namespace LanteDex.WordFrame.Install.Tests
             public override void ShowValidationError(string errorMessage) { Error = errorMessage; }
         }
 
+        private class LocalPresetFileSelectionStepRecorder : LocalPresetFileSelectionStep
+        {
+            public string Error;
+            public override void ShowValidationError(string errorMessage) { Error = errorMessage; }
+        }
+
+        private static InstallerForm NewWizard()
+        {
+            var form = new InstallerForm();
+            form.Installer = new Installer();
+            form.Installer.Initialize(form);
+            return form;
+        }
+
+        [Fact]
+        public void InstallTypeStepHidesWhatCantApplyWithItsInfoLine()
+        {
+            // Not connected to the repository, and no agent in the setup folder beside the installer.
+            InstallerForm form = NewWizard();
+            var step = new InstallTypeSelectionStep();
+            step.Initialize(form, InstallWorkflowAction.MoveForward);
+
+            Assert.False(InstallerTests.Field<RadioButton>(step, "rbtnWebInstall").Visible);
+            Assert.True(InstallerTests.Field<Label>(step, "lblInfo1").Visible);
+            Assert.False(InstallerTests.Field<RadioButton>(step, "rbtnAgent").Visible);
+            Assert.True(InstallerTests.Field<Label>(step, "lblInfo2").Visible);
+            Assert.True(InstallerTests.Field<RadioButton>(step, "rbtnLocalInstall").Checked);
+            step.SaveInstallData(InstallWorkflowAction.MoveForward);
+            Assert.Equal(InstallType.Local, form.Installer.Settings.InstallType);
+        }
+
+        [Fact]
+        public void LocalTemplateStepRefusesAnEmptyPathAndAFileThatIsNoTemplate()
+        {
+            InstallerForm form = NewWizard();
+            var step = new LocalPresetFileSelectionStepRecorder();
+            step.Initialize(form, InstallWorkflowAction.MoveForward);
+            TextBox file = InstallerTests.Field<TextBox>(step, "tbxPresetFile");
+            string notTemplate = Path.GetTempFileName();
+            File.WriteAllText(notTemplate, "not a template");
+
+            Assert.False(step.ValidateInstallData(InstallWorkflowAction.MoveForward));
+            Assert.Equal("The template file is not specified.", step.Error);
+            file.Text = notTemplate;
+            Assert.False(step.ValidateInstallData(InstallWorkflowAction.MoveForward));
+            Assert.Equal("The specified template file is not a valid WordFrame integra template.", step.Error);
+
+            // A template of the repository stand-in that test.sh starts.
+            file.Text = Path.Combine(Environment.GetEnvironmentVariable("WF_REPOSITORY") ?? "/tmp/wf-scratch/repository", "blog.wfibackup");
+            Assert.True(step.ValidateInstallData(InstallWorkflowAction.MoveForward));
+            step.SaveInstallData(InstallWorkflowAction.MoveForward);
+            Assert.Equal("Sample blog", form.Installer.Settings.LocalSelectedPreset.Name);
+            File.Delete(notTemplate);
+        }
+
         [Fact]
         public void DatabaseStepRefusesEmptyPasswordBeforeTryingTheServer()
         {
@@ -41,9 +97,7 @@ namespace LanteDex.WordFrame.Install.Tests
         public void DatabaseStepFillsTheSettingsOnlyForALoginTheServerAccepts()
         {
             // Against the SQL Server stand-in that test.sh starts (stubs/env.sh).
-            var form = new InstallerForm();
-            form.Installer = new Installer();
-            form.Installer.Initialize(form);
+            InstallerForm form = NewWizard();
             var step = new DatabaseInfoStepRecorder();
             step.Initialize(form, InstallWorkflowAction.MoveForward);
             InstallerTests.Field<TextBox>(step, "tbxSqlServer").Text = "127.0.0.1," + (Environment.GetEnvironmentVariable("WF_SQL_PORT") ?? "14330");
