@@ -14,7 +14,7 @@ namespace LanteDex.WordFrame.Install.Tests
     /// with the sc.exe stand-in keeping its services in a scratch folder of each test's own.
     /// </summary>
     [Collection("windir")]
-    public class RepositoryTests
+    public class RepositoryTests : IDisposable
     {
         private static readonly string Repository = Environment.GetEnvironmentVariable("WF_REPOSITORY") ?? "/tmp/wf-scratch/repository";
         private readonly string work = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
@@ -26,6 +26,11 @@ namespace LanteDex.WordFrame.Install.Tests
             agent.AgentSetupLocation = Path.Combine(work, "setup");
             agent.AgentInstalledLocation = Path.Combine(work, "installed");
             Installer.Current = new Installer { AgentServiceManager = agent };
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(work, true);
         }
 
         private static string Url(string file)
