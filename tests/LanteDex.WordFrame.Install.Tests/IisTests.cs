@@ -15,18 +15,26 @@ namespace LanteDex.WordFrame.Install.Tests
     public class IisTests
     {
         /// <summary>
+        /// The given folder of the repository's stubs/, found by walking up from the test assembly.
+        /// </summary>
+        internal static string Stub(string name)
+        {
+            string root = Path.GetDirectoryName(typeof(IisTests).Assembly.Location);
+            while (!Directory.Exists(Path.Combine(root, "stubs", name)))
+            {
+                root = Path.GetDirectoryName(root);
+            }
+
+            return Path.Combine(root, "stubs", name);
+        }
+
+        /// <summary>
         /// Points windir at a fresh scratch copy of the Windows folder stand-in (stubs/windir) and
         /// returns the path of its applicationHost.config.
         /// </summary>
         public static string UseScratchWindir()
         {
-            string root = Path.GetDirectoryName(typeof(IisTests).Assembly.Location);
-            while (!Directory.Exists(Path.Combine(root, "stubs", "windir")))
-            {
-                root = Path.GetDirectoryName(root);
-            }
-
-            string source = Path.Combine(root, "stubs", "windir");
+            string source = Stub("windir");
             string windir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "windir");
             foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
             {

@@ -16,13 +16,7 @@ namespace LanteDex.WordFrame.Install.Tests
 
         public ServiceInstallerTests()
         {
-            string root = Path.GetDirectoryName(typeof(ServiceInstallerTests).Assembly.Location);
-            while (!Directory.Exists(Path.Combine(root, "stubs", "sc")))
-            {
-                root = Path.GetDirectoryName(root);
-            }
-
-            Environment.SetEnvironmentVariable("PATH", Path.Combine(root, "stubs", "sc") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            Environment.SetEnvironmentVariable("PATH", IisTests.Stub("sc") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             Environment.SetEnvironmentVariable("WF_SCRATCH", scratch);
             Directory.CreateDirectory(scratch);
         }

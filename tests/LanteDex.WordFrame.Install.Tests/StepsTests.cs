@@ -32,7 +32,7 @@ namespace LanteDex.WordFrame.Install.Tests
             public override void ShowValidationError(string errorMessage) { Error = errorMessage; }
         }
 
-        private static InstallerForm NewWizard()
+        internal static InstallerForm NewWizard()
         {
             var form = new InstallerForm();
             form.Installer = new Installer();

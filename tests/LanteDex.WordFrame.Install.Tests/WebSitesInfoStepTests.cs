@@ -25,10 +25,7 @@ namespace LanteDex.WordFrame.Install.Tests
         public WebSitesInfoStepTests()
         {
             IisTests.UseScratchWindir();
-            var form = new InstallerForm();
-            form.Installer = new Installer();
-            form.Installer.Initialize(form);
-            step.Initialize(form, InstallWorkflowAction.MoveForward);
+            step.Initialize(StepsTests.NewWizard(), InstallWorkflowAction.MoveForward);
 
             Set("tbxInstallDirectory", Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
             Set("tbxInstanceName", "Demo");
