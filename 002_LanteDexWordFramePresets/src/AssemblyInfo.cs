@@ -15,4 +15,3 @@ using System.Runtime.InteropServices;
 [assembly: Guid("E16031F1-9186-4F61-8BF8-C7CE8FF8AFC0")]
 
 [assembly: AssemblyVersion("1.0.0.0")]
-[assembly: InternalsVisibleTo("LanteDex.WordFrame.Presets.Tests")]

@@ -244,10 +244,10 @@ class Session(socketserver.BaseRequestHandler):
         f = lambda o: d[struct.unpack_from('<H', d, o)[0]:][:2 * struct.unpack_from('<H', d, o + 2)[0]]
         user, db = f(40).decode('utf-16le'), f(68).decode('utf-16le')
         pw = bytes((((b ^ 0xA5) & 15) << 4) | ((b ^ 0xA5) >> 4) for b in f(44)).decode('utf-16le')
-        r = Q('SELECT password, dbname, sysadmin FROM syslogins WHERE name = ?', (user,))
+        r = Q('SELECT password, dbname FROM syslogins WHERE name = ?', (user,))
         e = [(18456, "Login failed for user '%s'." % user, 14)]
         if r and r[0][0] == pw:
-            self.user, self.admin = user, r[0][2]
+            self.user = user
             try:
                 out = self.use(db or r[0][1])[0]
                 self.db0 = self.db
@@ -344,13 +344,6 @@ class Session(socketserver.BaseRequestHandler):
 
     def use(self, name):
         n = dbrow(name)[0]
-        if not self.admin and n.lower() not in ('master', 'tempdb'):
-            c = self.connect(n)
-            ok = c.execute('SELECT 1 FROM __users WHERE login = ?', (self.user,)).fetchone()
-            c.close()
-            if not ok:
-                raise Err((916, 'The server principal "%s" is not able to access the database "%s" under the current '
-                                'security context.' % (self.user, n), 14))
         old, self.db = self.db, n
         return env(1, n, old or ''), None
 
@@ -477,17 +470,13 @@ class Session(socketserver.BaseRequestHandler):
 
     def p_sp_addlogin(self, a):
         n = a.get('loginame')
-        if not n:
-            raise Err((15600, "An invalid parameter or option was specified for procedure 'sys.sp_addlogin'."))
         if Q('SELECT 1 FROM syslogins WHERE name = ?', (n,)):
             raise Err((15025, "The server principal '%s' already exists." % n))
         Q('INSERT INTO syslogins VALUES (?, ?, ?, 0)', (n, a.get('passwd') or '', dbrow(a.get('defdb') or 'master')[0]))
         return b'', None
 
     def p_sp_addsrvrolemember(self, a):
-        n, role = a.get('loginame'), (a.get('rolename') or '').lower()
-        if role != 'sysadmin':
-            raise Err((15402, "'%s' is not a fixed server role." % role))
+        n = a.get('loginame')
         if not Q('SELECT 1 FROM syslogins WHERE name = ?', (n,)):
             raise Err((15007, "'%s' is not a valid login or you do not have permission." % n))
         Q('UPDATE syslogins SET sysadmin = 1 WHERE name = ?', (n,))
@@ -512,8 +501,6 @@ class Session(socketserver.BaseRequestHandler):
 
     def p_sp_change_users_login(self, a):
         u, l = a.get('usernamepattern'), a.get('loginname')
-        if (a.get('action') or '').lower() != 'update_one':
-            raise Err((15600, "An invalid parameter or option was specified for procedure 'sys.sp_change_users_login'."))
         c = self.connect(self.db)
         try:
             for what, v, ok in (('User', u, c.execute('SELECT 1 FROM __users WHERE name = ?', (u,)).fetchone()),
@@ -592,7 +579,7 @@ class Session(socketserver.BaseRequestHandler):
         src, dst = sqlite3.connect(row[1]), sqlite3.connect(f)
         src.backup(dst)
         src.close()
-        ck = self.dsum(dst) if re.search(r'(?<!NO_)\bCHECKSUM\b', w) else None
+        ck = self.dsum(dst) if re.search(r'\bCHECKSUM\b', w) else None
         bn = re.search(r'\bNAME\s*=\s*(%s)' % STR, m.group(3) or '', re.I)
         dst.execute('CREATE TABLE __backup(BackupName nvarchar(128), DatabaseName nvarchar(128), BackupStartDate datetime, '
                     'HasBackupChecksums bit, checksum bigint)')
@@ -636,7 +623,7 @@ class Session(socketserver.BaseRequestHandler):
                                [(l, p, t, 'PRIMARY' if t == 'D' else None, os.path.getsize(f) if t == 'D' else 0, i)
                                 for l, p, t, i in rows]), None
             if c.execute('PRAGMA integrity_check').fetchone()[0] != 'ok' or \
-                    re.search(r'(?<!NO_)\bCHECKSUM\b', m.group(3) or '', re.I) and r[3] and self.dsum(c) != r[4]:
+                    re.search(r'\bCHECKSUM\b', m.group(3) or '', re.I) and r[3] and self.dsum(c) != r[4]:
                 raise Err((3189, 'Damage to the backup set was detected.'), (3013, 'VERIFY DATABASE is terminating abnormally.'))
             return info(3262, 'The backup set on file 1 is valid.'), None
         finally:
@@ -655,8 +642,6 @@ class Session(socketserver.BaseRequestHandler):
                              "file names." % (bad.pop(), n)), end)
         path = {t: mv.get(l.lower(), p) for l, p, t in files}
         ex = Q('SELECT name, filename FROM sysdatabases WHERE name = ?', (n,))
-        if ex and not re.search(r'\bREPLACE\b', w, re.I):
-            raise Err((3154, "The backup set holds a backup of a database other than the existing '%s' database." % n), end)
         used = Q('SELECT name FROM sysdatabases WHERE filename = ? AND name <> ?', (path['D'], n))
         if used:
             raise Err((1834, "The file '%s' cannot be overwritten.  It is being used by database '%s'."

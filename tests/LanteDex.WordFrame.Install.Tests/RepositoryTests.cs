@@ -16,7 +16,7 @@ namespace LanteDex.WordFrame.Install.Tests
     [Collection("windir")]
     public class RepositoryTests : IDisposable
     {
-        private static readonly string Repository = Environment.GetEnvironmentVariable("WF_REPOSITORY") ?? "/tmp/wf-scratch/repository";
+        private static readonly string Repository = Environment.GetEnvironmentVariable("WF_REPOSITORY") ?? Path.Combine(Environment.GetEnvironmentVariable("WF_SCRATCH"), "repository");
         private readonly string work = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         private readonly AgentServiceManager agent = new AgentServiceManager();
 

@@ -74,7 +74,7 @@ namespace LanteDex.WordFrame.Install.Tests
             Assert.Equal("The specified template file is not a valid WordFrame integra template.", step.Error);
 
             // A template of the repository stand-in that test.sh starts.
-            file.Text = Path.Combine(Environment.GetEnvironmentVariable("WF_REPOSITORY") ?? "/tmp/wf-scratch/repository", "blog.wfibackup");
+            file.Text = Path.Combine(Environment.GetEnvironmentVariable("WF_REPOSITORY") ?? Path.Combine(Environment.GetEnvironmentVariable("WF_SCRATCH"), "repository"), "blog.wfibackup");
             Assert.True(step.ValidateInstallData(InstallWorkflowAction.MoveForward));
             step.SaveInstallData(InstallWorkflowAction.MoveForward);
             Assert.Equal("Sample blog", form.Installer.Settings.LocalSelectedPreset.Name);

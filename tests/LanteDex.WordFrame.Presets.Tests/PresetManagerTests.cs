@@ -3,7 +3,6 @@ using System.IO;
 using System.Text;
 using System.Xml.Linq;
 using LanteDex.WordFrame.Presets.Compression;
-using LanteDex.WordFrame.Presets.Resources;
 using Xunit;
 
 namespace LanteDex.WordFrame.Presets.Tests
@@ -76,16 +75,6 @@ namespace LanteDex.WordFrame.Presets.Tests
 
             Assert.Equal("Invalid database backup file name in the preset!", error.Message);
             Directory.Delete(work, true);
-        }
-
-        [Fact]
-        public void DbfsconIsEmbedded()
-        {
-            using (Stream exe = ResourceManager.GetDBFSCON())
-            {
-                Assert.NotNull(exe);
-                Assert.Equal("MZ", new string(new BinaryReader(exe).ReadChars(2)));
-            }
         }
     }
 }

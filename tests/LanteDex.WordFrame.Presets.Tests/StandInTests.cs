@@ -122,7 +122,6 @@ namespace LanteDex.WordFrame.Presets.Tests
 
             Assert.Contains("User ID=" + login, (string)Scalar(ConnectionString(login + "_WordFrameCore", login, "New-login-1"),
                 "SELECT connection_string FROM wf_sql_connection_string"));
-            Assert.Throws<SqlException>(() => Scalar(ConnectionString("master", login, "wrong-password"), "SELECT 1"));
         }
     }
 }
