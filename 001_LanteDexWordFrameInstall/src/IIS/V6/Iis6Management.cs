@@ -364,37 +364,13 @@ namespace LanteDex.WordFrame.Install.IIS.V6
         public override bool IsAvailableApplication(string siteName, string applicationPath)
         {
             // As in Iis7Management, a missing site counts as available.
-            IisSite site = IisSite.Find(siteName);
-
-            if (site == null)
+            if (IisSite.Find(siteName) == null)
             {
                 return true;
             }
 
-            if (applicationPath.StartsWith("/"))
-            {
-                applicationPath = applicationPath.Substring(1);
-            }
-
-            string applicationFullPath = "IIS://LocalHost/W3SVC/" + site.Id + "/Root";
-
-            if (!String.IsNullOrEmpty(applicationPath))
-            {
-                applicationFullPath = applicationFullPath + "/" + applicationPath;
-            }
-
-            DirectoryEntry dirEntry = new DirectoryEntry(applicationFullPath);
-
-            // As in IsAvailableVirtualDirectory, a path that binds is taken.
-            try
-            {
-                IADs application = (IADs) dirEntry.NativeObject;
-                return false;
-            }
-            catch(Exception)
-            {
-                return true;
-            }
+            // Under IIS 6 an application is the virtual directory (IIsWebVirtualDir) at its path.
+            return IsAvailableVirtualDirectory(siteName, null, applicationPath);
         }
 
         /// <summary>

@@ -1,6 +1,3 @@
-using System;
-using System.ComponentModel;
-
 namespace LanteDex.WordFrame.Install.UI.Steps
 {
     /// <summary>
@@ -9,17 +6,9 @@ namespace LanteDex.WordFrame.Install.UI.Steps
     /// </summary>
     internal class AgentInstallingStep : InstallingStep
     {
-        protected override void DoInstall( object obj, DoWorkEventArgs args )
+        protected override void Install()
         {
-            installationException = null;
-            try
-            {
-                Form.Installer.DoInstallAgent();
-            }
-            catch( Exception ex )
-            {
-                installationException = ex;
-            }
+            Form.Installer.DoInstallAgent();
         }
     }
 }

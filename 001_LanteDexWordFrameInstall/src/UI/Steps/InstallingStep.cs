@@ -11,7 +11,7 @@ namespace LanteDex.WordFrame.Install.UI.Steps
         private IContainer components;
         private Label lblInstalling;
         private ProgressBar installProgress;
-        protected Exception installationException;
+        private Exception installationException;
 
         public InstallingStep()
         {
@@ -109,18 +109,26 @@ namespace LanteDex.WordFrame.Install.UI.Steps
         }           
         
 
-        protected virtual void DoInstall( object obj, DoWorkEventArgs args )
+        private void DoInstall( object obj, DoWorkEventArgs args )
         {
             // Cleared on each run so a failure from an earlier run is not rethrown.
             installationException = null;
             try
             {               
-                Form.Installer.DoInstall();               
+                Install();               
             }
             catch( Exception ex )
             {
                 installationException = ex;                
             }
+        }
+
+        /// <summary>
+        /// The install that runs on the worker thread; AgentInstallingStep runs the agent only install.
+        /// </summary>
+        protected virtual void Install()
+        {
+            Form.Installer.DoInstall();
         }
     }
 }
