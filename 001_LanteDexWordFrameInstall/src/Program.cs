@@ -187,8 +187,8 @@ namespace LanteDex.WordFrame.Install
 
             var fileExists = false;
 
-            // The folder is picked by process bitness: a 32-bit process looks under Framework and
-            // a 64-bit one under Framework64.
+            // The folder is picked by Windows bitness: 32-bit Windows looks under Framework and
+            // 64-bit Windows under Framework64.
             if (Is32BitOS())
             {
                 fileExists = File.Exists(aspnetIsapi32);
@@ -212,7 +212,7 @@ namespace LanteDex.WordFrame.Install
 
         private static bool Is32BitOS()
         {
-            return IntPtr.Size == 4; // This means that process is 32bit.
+            return !Environment.Is64BitOperatingSystem;
         }
     }
 }

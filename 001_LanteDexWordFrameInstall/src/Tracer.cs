@@ -64,7 +64,10 @@ namespace LanteDex.WordFrame.Install
 
             LogWriter.Close();
 
-            return File.OpenText(LogFileName).ReadToEnd();
+            using (StreamReader reader = File.OpenText(LogFileName))
+            {
+                return reader.ReadToEnd();
+            }
         }
     }
 }

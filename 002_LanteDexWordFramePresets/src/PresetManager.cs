@@ -102,7 +102,7 @@ namespace LanteDex.WordFrame.Presets
                     {
                         // ... Get the corresponding connection string.
                         string connectionString = ((from r in wfConnectionStringsDataTable.AsEnumerable()
-                                                    where r.Field<Guid>("wf_sql_connection_string_id").Equals(connectionStringID.Value)
+                                                    where r.Field<Guid>("wf_sql_connection_string_id").Equals(connectionStringID)
                                                     select r.Field<string>("connection_string"))).SingleOrDefault();
 
                         // Backup the database and store the file in the backups folder.
@@ -121,7 +121,7 @@ namespace LanteDex.WordFrame.Presets
                                     new XElement("DatabaseName", new XCData(databaseName ?? string.Empty)),
                                     new XElement("SqlConnectionStringId", connectionStringID.Value),
                                     new XElement("DatabaseSize", stream.Length),
-                                    new XElement("BackupFileName", new XCData(databaseName + ".bak")),
+                                    new XElement("BackupFileName", new XCData(Path.GetFileName(((FileStream)stream).Name))),
                                     new XElement("IsCoreDatabase", (coreDatabaseName == databaseName))
                                 );
                                 databasesElement.Add(databaseElement);
@@ -138,6 +138,7 @@ namespace LanteDex.WordFrame.Presets
             }
             catch
             {
+                conn.Close();
                 Directory.Delete(tempWorkingFolder, true);
 
                 throw;
@@ -170,7 +171,27 @@ namespace LanteDex.WordFrame.Presets
                                 if (File.Exists(outputFilePath))
                                     File.Delete(outputFilePath);
 
-                                Stream outputFile = File.Create(outputFilePath);
+                                using (Stream outputFile = File.Create(outputFilePath))
+                                {
+                                    // Write the 64 bit integer with the XML file length.
+                                    outputFile.Write(xmlFileStreamLengthInBytes, 0, xmlFileStreamLengthInBytes.Length);
+                                    // Write the XML file data.
+                                    StreamCopy(xmlFileStream, outputFile);
+                                    // Write the ZIP file data.
+                                    zipFileStream.Seek(0, SeekOrigin.Begin);
+                                    StreamCopy(zipFileStream, outputFile);
+
+                                    outputFile.Close();
+                                }
+                            }
+                        }
+                        else
+                        {
+                            if (File.Exists(outputFilePath))
+                                File.Delete(outputFilePath);
+
+                            using (Stream outputFile = File.Create(outputFilePath))
+                            {
                                 // Write the 64 bit integer with the XML file length.
                                 outputFile.Write(xmlFileStreamLengthInBytes, 0, xmlFileStreamLengthInBytes.Length);
                                 // Write the XML file data.
@@ -181,22 +202,6 @@ namespace LanteDex.WordFrame.Presets
 
                                 outputFile.Close();
                             }
-                        }
-                        else
-                        {
-                            if (File.Exists(outputFilePath))
-                                File.Delete(outputFilePath);
-
-                            Stream outputFile = File.Create(outputFilePath);
-                            // Write the 64 bit integer with the XML file length.
-                            outputFile.Write(xmlFileStreamLengthInBytes, 0, xmlFileStreamLengthInBytes.Length);
-                            // Write the XML file data.
-                            StreamCopy(xmlFileStream, outputFile);
-                            // Write the ZIP file data.
-                            zipFileStream.Seek(0, SeekOrigin.Begin);
-                            StreamCopy(zipFileStream, outputFile);
-
-                            outputFile.Close();
                         }
 
 
@@ -466,7 +471,22 @@ namespace LanteDex.WordFrame.Presets
                     string presetFileDirectory = Path.GetDirectoryName(presetInfo.PresetFile);
                     using (ImpersonateUserAndCheckFileSystemAccess impersonateUserAndCheckFileSystemAccess = new ImpersonateUserAndCheckFileSystemAccess(credentials, presetFileDirectory))
                     {
-                        Stream presetFileStream = File.OpenRead(presetInfo.PresetFile);
+                        using (Stream presetFileStream = File.OpenRead(presetInfo.PresetFile))
+                        {
+                            var reader = new BinaryReader(presetFileStream);
+                            var presetXmlFileLength = reader.ReadInt64();
+                            // Move the stream to the 8 byte will the position will be on the very beginning of the ZIP file.
+                            presetFileStream.Seek(presetXmlFileLength + 8, SeekOrigin.Begin);
+                            // Dump all the information into the temporary ZIP file.
+                            StreamCopy(presetFileStream, zipFileStream);
+                            presetFileStream.Close();
+                        }
+                    }
+                }
+                else
+                {
+                    using (Stream presetFileStream = File.OpenRead(presetInfo.PresetFile))
+                    {
                         var reader = new BinaryReader(presetFileStream);
                         var presetXmlFileLength = reader.ReadInt64();
                         // Move the stream to the 8 byte will the position will be on the very beginning of the ZIP file.
@@ -475,17 +495,6 @@ namespace LanteDex.WordFrame.Presets
                         StreamCopy(presetFileStream, zipFileStream);
                         presetFileStream.Close();
                     }
-                }
-                else
-                {
-                    Stream presetFileStream = File.OpenRead(presetInfo.PresetFile);
-                    var reader = new BinaryReader(presetFileStream);
-                    var presetXmlFileLength = reader.ReadInt64();
-                    // Move the stream to the 8 byte will the position will be on the very beginning of the ZIP file.
-                    presetFileStream.Seek(presetXmlFileLength + 8, SeekOrigin.Begin);
-                    // Dump all the information into the temporary ZIP file.
-                    StreamCopy(presetFileStream, zipFileStream);
-                    presetFileStream.Close();
                 }
 
                 zipFileStream.Seek(0, SeekOrigin.Begin);
@@ -497,6 +506,7 @@ namespace LanteDex.WordFrame.Presets
                     zipFileStream.Close();
                     ZipFile.ClearTempFiles();
                 }
+                zipFileStream.Close();
                 WriteLog("The template file was extracted successfully.");
 
                 string webConnectionString = string.Empty;
@@ -615,7 +625,7 @@ namespace LanteDex.WordFrame.Presets
                             content = content.Replace("$$$SQL_CONNECTION_STRING$$$", webConnectionString);
                             sr.Close();
 
-                            StreamWriter sw = new StreamWriter(File.OpenWrite(fileInfo.FullName));
+                            StreamWriter sw = new StreamWriter(File.Create(fileInfo.FullName));
                             sw.Write(content);
                             sw.Close();
                         }
@@ -669,7 +679,7 @@ namespace LanteDex.WordFrame.Presets
                             content = content.Replace("$$$SQL_CONNECTION_STRING$$$", coreConnectionString);
                             sr.Close();
 
-                            StreamWriter sw = new StreamWriter(File.OpenWrite(fileInfo.FullName));
+                            StreamWriter sw = new StreamWriter(File.Create(fileInfo.FullName));
                             sw.Write(content);
                             sw.Close();
                         }

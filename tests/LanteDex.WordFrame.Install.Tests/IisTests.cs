@@ -48,6 +48,13 @@ namespace LanteDex.WordFrame.Install.Tests
         }
 
         [Fact]
+        public void RunWithATimeoutReturnsMoreOutputThanThePipeHolds()
+        {
+            // aspnet_regiis and sc.exe run through Cmd.Run; here a child writes 200000 bytes.
+            Assert.Equal(200000, IIS.V6.Cmd.Run("head", "-c 200000 /dev/zero", 10, false).Length);
+        }
+
+        [Fact]
         public void CreatedPoolAndSiteAreFoundByNextManager()
         {
             UseScratchWindir();
@@ -73,7 +80,7 @@ namespace LanteDex.WordFrame.Install.Tests
             new Iis7Management().EnableAspNetExtension();
 
             var entries = XDocument.Load(config).Descendants("isapiCgiRestriction").Elements("add").ToList();
-            string ours = Environment.Is64BitProcess ? "Framework64" : "Framework\\";
+            string ours = Environment.Is64BitOperatingSystem ? "Framework64" : "Framework\\";
             Assert.Equal("true", entries.Single(e => e.Attribute("path").Value.Contains(ours)).Attribute("allowed").Value);
             Assert.Equal("false", entries.Single(e => !e.Attribute("path").Value.Contains(ours)).Attribute("allowed").Value);
         }
@@ -83,7 +90,7 @@ namespace LanteDex.WordFrame.Install.Tests
         {
             string config = UseScratchWindir();
             XDocument document = XDocument.Load(config);
-            string ours = Environment.Is64BitProcess ? "Framework64" : "Framework\\";
+            string ours = Environment.Is64BitOperatingSystem ? "Framework64" : "Framework\\";
             document.Descendants("isapiCgiRestriction").Elements("add").Single(e => e.Attribute("path").Value.Contains(ours)).Remove();
             document.Save(config);
             string before = File.ReadAllText(config);

@@ -133,7 +133,7 @@ namespace LanteDex.WordFrame.Install.Tests
 
             Assert.IsType<InstallFailedStep>(Current);
             Assert.Contains("Starting setup of the destination folders.", Field<TextBox>(Current, "tbxLog").Text);
-            string isapi = IntPtr.Size == 8 ? "Framework64" : "Framework\\";
+            string isapi = Environment.Is64BitOperatingSystem ? "Framework64" : "Framework\\";
             Assert.Equal("true", XDocument.Load(applicationHostConfig).Descendants("add")
                 .Single(e => ((string)e.Attribute("path") ?? "").Contains(isapi)).Attribute("allowed").Value);
         }

@@ -41,13 +41,19 @@ namespace LanteDex.WordFrame.Install.Tests
         [Fact]
         public void AcceptsFreeSettings()
         {
+            Set("tbxSitePort", " 2020 ");
             Assert.True(step.ValidateInstallData(InstallWorkflowAction.MoveForward));
             Assert.Null(step.Error);
+
+            // The checks trim the port, and the binding is saved as checked.
+            step.SaveInstallData(InstallWorkflowAction.MoveForward);
+            Assert.Equal("2020", step.Form.Installer.Settings.IisSettings.SitePort);
         }
 
         [Theory]
         [InlineData("The instance name is not valid.", "tbxInstanceName", "my-site")]
         [InlineData("Specified public site port is not valid.", "tbxSitePort", "80a")]
+        [InlineData("Specified public site port is not valid.", "tbxSitePort", "70000")]
         [InlineData("Specified core site port is not valid.", "tbxCorePort", "")]
         [InlineData("Public site and core site cannot have the same settings.", "tbxSiteHost", "http://core.example", "tbxSitePort", "2011")]
         [InlineData("Public site hostname is not valid.", "tbxSiteHost", "site_example")]
@@ -75,6 +81,12 @@ namespace LanteDex.WordFrame.Install.Tests
 
             Set("tbxInstanceName", "Demo");
             Set("tbxSiteHost", "taken.example");
+            Assert.False(step.ValidateInstallData(InstallWorkflowAction.MoveForward));
+            Assert.StartsWith("There is already an existing web site with same settings as public site.", step.Error);
+
+            // Host names match in any case.
+            step.Error = null;
+            Set("tbxSiteHost", "Taken.Example");
             Assert.False(step.ValidateInstallData(InstallWorkflowAction.MoveForward));
             Assert.StartsWith("There is already an existing web site with same settings as public site.", step.Error);
         }

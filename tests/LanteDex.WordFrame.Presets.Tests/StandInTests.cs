@@ -104,6 +104,26 @@ namespace LanteDex.WordFrame.Presets.Tests
         }
 
         [Fact]
+        public void CreateSkipsAnApplicationWithoutConnectionStringAndNamesEachBackupByItsFile()
+        {
+            // A restored copy of the sample core, with one application that has no connection string
+            // and one more on the site database.
+            string prefix = "T" + Guid.NewGuid().ToString("N").Substring(0, 8) + "_";
+            CreateLoadAndRestore(work, prefix, ConnectionString(string.Empty));
+            string core = ConnectionString(prefix + "WordFrameCore");
+            Scalar(core, "INSERT INTO wf_application SELECT 'DDDDDDDD-DDDD-DDDD-DDDD-DDDDDDDDDDDD', 'Same database', wf_sql_connection_string_id, sql_database_name FROM wf_application WHERE wf_application_id = 'AAAAAAAA-AAAA-AAAA-AAAA-AAAAAAAAAAAA'");
+            Scalar(core, "INSERT INTO wf_application VALUES ('EEEEEEEE-EEEE-EEEE-EEEE-EEEEEEEEEEEE', 'No connection string', NULL, 'Nowhere')");
+
+            string template = Path.Combine(work, "copy.wfibackup");
+            PresetManager presetManager = new PresetManager();
+            presetManager.CreatePreset("Copy", "The copy", template, core);
+
+            string[] backups = presetManager.LoadPresetInformation(template).DatabaseInfoCollection.Select(d => d.BackupFileName).ToArray();
+            Assert.Equal(3, backups.Length);
+            Assert.Equal(3, backups.Distinct().Count());
+        }
+
+        [Fact]
         public void NewLoginFromTheInstallerIsUsedByTheRestore()
         {
             string login = "wf" + Guid.NewGuid().ToString("N").Substring(0, 8);

@@ -100,7 +100,7 @@ namespace LanteDex.WordFrame.Install.IO
 			}
 
 			AppendFileSystemAccessRule("Administrators", fSecurity, propagationFlags);
-			AppendFileSystemAccessRule("Users", fSecurity, propagationFlags);
+			AppendFileSystemAccessRule("Users", fSecurity, propagationFlags, FileSystemRights.ReadAndExecute);
 			AppendFileSystemAccessRule("NETWORK SERVICE", fSecurity, propagationFlags);
 
 			// find and append the neccessary IIS_? account
@@ -131,9 +131,15 @@ namespace LanteDex.WordFrame.Install.IO
 		private static void AppendFileSystemAccessRule(string identity, FileSystemSecurity fsSecurity,
 		                                               PropagationFlags propagateFlags)
 		{
+			AppendFileSystemAccessRule(identity, fsSecurity, propagateFlags, FileSystemRights.FullControl);
+		}
+
+		private static void AppendFileSystemAccessRule(string identity, FileSystemSecurity fsSecurity,
+		                                               PropagationFlags propagateFlags, FileSystemRights rights)
+		{
 			try
 			{
-				fsSecurity.AddAccessRule(new FileSystemAccessRule(identity, FileSystemRights.FullControl,
+				fsSecurity.AddAccessRule(new FileSystemAccessRule(identity, rights,
 				                                                  InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
 				                                                  propagateFlags, AccessControlType.Allow));
 			}
@@ -191,7 +197,7 @@ namespace LanteDex.WordFrame.Install.IO
 				}
 			}
 
-			return Path.GetRandomFileName();
+			return Path.Combine(installPath, Path.GetRandomFileName());
 		}
 
 		private static List<string> GetWindowsUsers()

@@ -77,9 +77,10 @@ namespace LanteDex.WordFrame.Install.IO
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(this.PresetsXmlUrl));
                 request.Timeout = 30 * 1000;
 
-                Stream stream = request.GetResponse().GetResponseStream();
-                this.PresetsXmlDocument = XDocument.Parse(new StreamReader(stream).ReadToEnd());
-                stream.Close();
+                using (Stream stream = request.GetResponse().GetResponseStream())
+                {
+                    this.PresetsXmlDocument = XDocument.Parse(new StreamReader(stream).ReadToEnd());
+                }
 
                 Tracer.WriteLine("Execute check for minRequiredInstallerVersion.");
                 string minRequiredInstallerVersion = this.PresetsXmlDocument.Root.Attribute("minRequiredInstallerVersion").Value;
@@ -112,8 +113,9 @@ namespace LanteDex.WordFrame.Install.IO
 
                 IsConnected = true;
             }
-            catch
+            catch (Exception ex)
             {
+                Tracer.WriteLine(ex.Message);
                 IsConnected = false;
             }
 
@@ -159,13 +161,14 @@ namespace LanteDex.WordFrame.Install.IO
                     Tracer.WriteLine("Start download of the selected template.");
                     using (Stream localStream = File.Create(presetInfo.LocalCacheFilePath))
                     {
+                        WebResponse webResponse = null;
                         try
                         {
                             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(presetInfo.Location));
 
                             request.Timeout = System.Threading.Timeout.Infinite; //The time-out value in milliseconds or System.Threading.Timeout.Infinite to indicate that the request does not time out.
 
-                            WebResponse webResponse = request.GetResponse();
+                            webResponse = request.GetResponse();
                             Stream remoteStream = webResponse.GetResponseStream();
 
                             DateTime startTime = DateTime.Now;
@@ -194,10 +197,10 @@ namespace LanteDex.WordFrame.Install.IO
 
                                 localStream.Write(buffer, 0, bytesReceived);
                             }
-                            webResponse.Close();
                         }
                         finally
                         {
+                            if (webResponse != null) { webResponse.Close(); }
                             localStream.Close();
                         }
                     }

@@ -188,9 +188,11 @@ namespace LanteDex.WordFrame.Install.Service
                 var request = (HttpWebRequest)WebRequest.Create(new Uri(AgentXmlUrl));
                 request.Timeout = 30000;
 
-                var contentStream = request.GetResponse().GetResponseStream();
-                var reader = new StreamReader(contentStream).ReadToEnd();
-                contentStream.Close();
+                string reader;
+                using (var contentStream = request.GetResponse().GetResponseStream())
+                {
+                    reader = new StreamReader(contentStream).ReadToEnd();
+                }
                 var document = XDocument.Parse(reader);
 
                 Tracer.WriteLine("The latest WordFrame agent service information has been downloaded successfully.");
@@ -206,23 +208,28 @@ namespace LanteDex.WordFrame.Install.Service
                     //download the file
                     var tmpFile = Path.GetTempFileName();
                     var outStream = File.Create(tmpFile);
-                    DownloadLatestAgentArchive(url, outStream);
+                    try
+                    {
+                        DownloadLatestAgentArchive(url, outStream);
 
-                    outStream.Seek(0, SeekOrigin.Begin);
-                    var zipFile = ZipFile.Read(outStream);
+                        outStream.Seek(0, SeekOrigin.Begin);
+                        var zipFile = ZipFile.Read(outStream);
 
-                    //delete the versioned directory if exists
-                    if (Directory.Exists(AgentSetupLocation))
-                        Directory.Delete(AgentSetupLocation, true);
+                        //delete the versioned directory if exists
+                        if (Directory.Exists(AgentSetupLocation))
+                            Directory.Delete(AgentSetupLocation, true);
 
-                    Directory.CreateDirectory(AgentSetupLocation);
+                        Directory.CreateDirectory(AgentSetupLocation);
 
-                    zipFile.ExtractAll(AgentSetupLocation, true);
-
-                    //clear out the file
-                    outStream.Close();
-                    if (File.Exists(tmpFile))
-                        File.Delete(tmpFile);
+                        zipFile.ExtractAll(AgentSetupLocation, true);
+                    }
+                    finally
+                    {
+                        //clear out the file
+                        outStream.Close();
+                        if (File.Exists(tmpFile))
+                            File.Delete(tmpFile);
+                    }
 
                     Tracer.WriteLine("The latest WordFrame agent service setup files have been updated.");
                 }
@@ -233,8 +240,9 @@ namespace LanteDex.WordFrame.Install.Service
 
                 IsAgentUpdated = true;
             }
-            catch
+            catch (Exception ex)
             {
+                Tracer.WriteLine("The WordFrame agent service setup files could not be updated: " + ex.Message);
                 IsAgentUpdated = false;
             }
         }
@@ -252,16 +260,17 @@ namespace LanteDex.WordFrame.Install.Service
         {
             var request = (HttpWebRequest)WebRequest.Create(new Uri(downloadLocation));
             request.Timeout = -1; // infinite
-            var response = request.GetResponse();
-            var contentStream = response.GetResponseStream();
-
-            var buffer = new byte[10000];
-            int bytes;
-            while ((bytes = contentStream.Read(buffer, 0, buffer.Length)) != 0)
+            using (var response = request.GetResponse())
             {
-                outputStream.Write(buffer, 0, bytes);
+                var contentStream = response.GetResponseStream();
+
+                var buffer = new byte[10000];
+                int bytes;
+                while ((bytes = contentStream.Read(buffer, 0, buffer.Length)) != 0)
+                {
+                    outputStream.Write(buffer, 0, bytes);
+                }
             }
-            response.Close();
         }
 
         #endregion

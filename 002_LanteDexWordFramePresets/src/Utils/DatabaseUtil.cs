@@ -143,6 +143,7 @@ namespace LanteDex.WordFrame.Presets.Utils
             commandText = String.Format("DROP TABLE ##{0}", tempDatabase);
             command.CommandText = commandText;
             command.ExecuteNonQuery();
+            connection.Close();
         }
 
         private static void BackupLocalDatabase(string databaseName, string sqlConnectionString, Stream outputStream)
@@ -207,6 +208,7 @@ namespace LanteDex.WordFrame.Presets.Utils
 
             command.CommandText = commandText;
             command.ExecuteNonQuery();
+            connection.Close();
 
             //Verify checksum for backup databse file 
             VerifyBackupFileChecksums(connectionString, backupFilePath);
@@ -373,6 +375,7 @@ END
             command.CommandText = commandText;
             command.ExecuteNonQuery();
             PresetManager.WriteLog(String.Format("The restore database process has finished successfully."));
+            connection.Close();
 
             //Delete sqlserver backup directory
             Directory.Delete(sqlBackupDirectory, true);
@@ -636,6 +639,7 @@ END
 
             //Delete sqlserver backup directory
             DatabaseUtil.ExecuteShellCommand(connection, "rd /S /Q \"" + sqlBackupDirectory + "\"");
+            connection.Close();
 
             //Set database owner if the user id does not equal sa in connection string.
 
@@ -732,7 +736,7 @@ EXEC sp_OAMethod @ObjectToken, 'Open'
 
 DECLARE @buffer varbinary(max)
 DECLARE @chunk_len int
-WHILE @position < @len
+WHILE @position <= @len
 BEGIN
 	
 	SELECT @buffer=SUBSTRING( bck, @position, 104857) FROM ##{0}

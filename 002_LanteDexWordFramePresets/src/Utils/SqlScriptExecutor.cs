@@ -68,6 +68,8 @@ USE {1}
 ";
         //Код выполняющийся после выполнением скриптов
         private const string UNLOCK_SCRIPT_TEMPLATE = @"
+USE tempdb
+
 ALTER DATABASE {0} SET OFFLINE WITH ROLLBACK AFTER 10 SECONDS
 ALTER DATABASE {0} SET ONLINE 
 ALTER DATABASE {0} SET MULTI_USER with ROLLBACK IMMEDIATE
@@ -140,9 +142,9 @@ USE {0}
                     transaction = sqlConnection.BeginTransaction();
                 }
 
-                // Splits wherever a line starts with GO in any case, so a line like "GO 5" or
-                // "GOTO x" also splits, and the rest of that line begins the next piece.
-                Regex regex = new Regex("^GO", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+                // Splits at each line that holds only GO in any case, as the stream overload does, so
+                // a line like "GO 5" or "GOTO x" stays part of the statement.
+                Regex regex = new Regex(@"^[ \t]*GO[ \t]*\r?$", RegexOptions.IgnoreCase | RegexOptions.Multiline);
                 string[] statements = regex.Split(script);
 
                 foreach (string statement in statements)
@@ -192,12 +194,14 @@ USE {0}
             }
             finally
             {
-                if (lockDatabase)
+                if (lockDatabase && sqlConnection.State == ConnectionState.Open)
                 {
-                    // Runs after commit, rollback or any failure. It uses the same connection, so
-                    // the database returns to multi-user mode even when the script failed.
+                    // Runs after commit, rollback or any failure of an open connection. It uses the
+                    // same connection, so the database returns to multi-user mode even when the
+                    // script failed.
                     UnLockDatabase(sqlConnection, databaseName);
                 }
+                sqlConnection.Close();
             }
         }
 
@@ -263,10 +267,11 @@ USE {0}
             }
             finally
             {
-                if (lockDatabase)
+                if (lockDatabase && sqlConnection.State == ConnectionState.Open)
                 {
                     UnLockDatabase(sqlConnection, databaseName);
                 }
+                sqlConnection.Close();
             }
         }
 

@@ -94,8 +94,8 @@ namespace LanteDex.WordFrame.Install.IIS.V6
             // directory and writes them back.
             SetScriptMaps(newSite);
 
-            // The registration path omits the /LM prefix that AppRoot uses, e.g. W3SVC/3.
-            RegisterAspNet4ForSite("W3SVC/" + id);
+            // The registration path omits the /LM prefix that AppRoot uses, e.g. W3SVC/3/root.
+            RegisterAspNet4ForSite("W3SVC/" + id + "/root");
         }
         
         /// <summary>
@@ -116,7 +116,7 @@ namespace LanteDex.WordFrame.Install.IIS.V6
         }
 
         /// <summary>
-        /// Adds the ASP.NET 4 wildcard script map for the process bitness and keeps existing
+        /// Adds the ASP.NET 4 wildcard script map for the Windows bitness and keeps existing
         /// entries in order. A map counts as present when any entry starts with the same "*,&lt;dll
         /// path&gt;" prefix, whatever verbs follow, and then nothing is written.
         /// </summary>
@@ -528,7 +528,7 @@ namespace LanteDex.WordFrame.Install.IIS.V6
                 }
             }
 
-            // With no match, one entry for the process bitness is appended.
+            // With no match, one entry for the Windows bitness is appended.
             if(!found)
             {
                 if (Is32BitOS())
@@ -556,7 +556,7 @@ namespace LanteDex.WordFrame.Install.IIS.V6
             }
 
             const string aspnetRegIis = @"{0}\Microsoft.NET\Framework{1}\v4.0.30319\aspnet_regiis.exe";
-            // With C:\Windows in a 64-bit process this gives
+            // With C:\Windows on 64-bit Windows this gives
             // C:\Windows\Microsoft.NET\Framework64\v4.0.30319\aspnet_regiis.exe.
             string aspnetRegIisExe = String.Format(aspnetRegIis, winFolder, Is32BitOS() ? (string)String.Empty : @"64");
             if (!File.Exists(aspnetRegIisExe))
@@ -564,7 +564,7 @@ namespace LanteDex.WordFrame.Install.IIS.V6
                 throw new Exception("Unable to find ASP.NET 4.");
             }
 
-            // This gives e.g. -norestart -sn "W3SVC/3", with the path quoted as one argument.
+            // This gives e.g. -norestart -sn "W3SVC/3/root", with the path quoted as one argument.
             string args = @"-norestart -sn """ + webPath + @"""";
 
             string output = Cmd.Run(aspnetRegIisExe, args, 120, false);
@@ -576,12 +576,12 @@ namespace LanteDex.WordFrame.Install.IIS.V6
         }
 
         /// <summary>
-        /// Reports the bitness of this process, not of Windows. A 32-bit process on 64-bit Windows
-        /// returns true and picks the Framework paths.
+        /// Reports the bitness of Windows, not of this process. A 32-bit process on 64-bit Windows
+        /// returns false and picks the Framework64 paths that IIS's 64-bit worker processes use.
         /// </summary>
         private static bool Is32BitOS()
         {
-            return IntPtr.Size == 4;
+            return !Environment.Is64BitOperatingSystem;
         }
     }
 }

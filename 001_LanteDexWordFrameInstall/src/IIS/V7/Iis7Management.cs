@@ -267,7 +267,7 @@ namespace LanteDex.WordFrame.Install.IIS.V7
                 var collection = section.GetCollection();
 
                 // A path matches in either its "%windir%" form or its expanded form, ignoring
-                // case. The Framework or Framework64 entry is chosen by process bitness.
+                // case. The Framework or Framework64 entry is chosen by Windows bitness.
                 foreach (ConfigurationElement item in collection)
                 {
                     if (Is32BitOS())
@@ -310,7 +310,7 @@ namespace LanteDex.WordFrame.Install.IIS.V7
 
         private static bool Is32BitOS()
         {
-            return IntPtr.Size == 4; // This means that process is 32bit.
+            return !Environment.Is64BitOperatingSystem;
         }
 
         /// <summary>

@@ -175,6 +175,10 @@ namespace LanteDex.WordFrame.Install.UI.Controls
 			Brush stringBrush = new SolidBrush(ForeColor);
 			g.DrawString(Text, font, stringBrush, layoutRectangle, stringFormat);
 			stringBrush.Dispose();
+			if (font != Font)
+			{
+				font.Dispose();
+			}
 		}
 
 		protected void DrawTextDown(Graphics g)

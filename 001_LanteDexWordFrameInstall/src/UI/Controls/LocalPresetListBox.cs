@@ -55,6 +55,16 @@ namespace LanteDex.WordFrame.Install.UI.Controls
 
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                titleFont.Dispose();
+                descriptionFont.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         #endregion
 
         #region Event Handlers
@@ -89,7 +99,8 @@ namespace LanteDex.WordFrame.Install.UI.Controls
 
             var gfx = e.Graphics;
             gfx.FillRectangle(Brushes.OldLace, e.Bounds.X, e.Bounds.Y + 1, e.Bounds.Width, e.Bounds.Height - 2);
-            gfx.DrawRectangle(new Pen(Brushes.LightGray, .4f), e.Bounds.X, e.Bounds.Y, e.Bounds.Width, e.Bounds.Height);
+            using (var pen = new Pen(Brushes.LightGray, .4f))
+                gfx.DrawRectangle(pen, e.Bounds.X, e.Bounds.Y, e.Bounds.Width, e.Bounds.Height);
 
             gfx.DrawString(title, titleFont, Brushes.Orange, e.Bounds.X + leftMargin + 8, e.Bounds.Y + topMargin);
             var rect = new Rectangle(e.Bounds.X + leftMargin + 8, e.Bounds.Y + topMargin + distance, ClientSize.Width - leftMargin - 8, ClientSize.Height);

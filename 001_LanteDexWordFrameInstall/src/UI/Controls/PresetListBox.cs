@@ -106,6 +106,16 @@ namespace LanteDex.WordFrame.Install.UI.Controls
             this.DrawItem += new DrawItemEventHandler(DrawItemInternal);
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                titleFont.Dispose();
+                descriptionFont.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         private void MeasureItemInternal(object sender, MeasureItemEventArgs e)
         {
             if (this.DesignMode)
@@ -175,7 +185,8 @@ namespace LanteDex.WordFrame.Install.UI.Controls
                 // The fill is inset by 1 px at top and bottom so the light gray border stays
                 // visible.
                 g.FillRectangle(Brushes.OldLace, e.Bounds.X, e.Bounds.Y + 1, e.Bounds.Width, e.Bounds.Height - 2);
-                g.DrawRectangle(new Pen(Brushes.LightGray, .4f), e.Bounds.X, e.Bounds.Y, e.Bounds.Width, e.Bounds.Height);
+                using (Pen pen = new Pen(Brushes.LightGray, .4f))
+                    g.DrawRectangle(pen, e.Bounds.X, e.Bounds.Y, e.Bounds.Width, e.Bounds.Height);
                 g.DrawString(title, this.titleFont, Brushes.Orange, e.Bounds.X + this.leftMargin + 8, e.Bounds.Y + this.topMargin);
                 g.DrawString(description, this.descriptionFont, Brushes.Black,
                     new Rectangle(e.Bounds.X + this.leftMargin + 8, e.Bounds.Y + this.topMargin + this.distance,
@@ -189,7 +200,8 @@ namespace LanteDex.WordFrame.Install.UI.Controls
                 Graphics g = e.Graphics;
 
                 g.FillRectangle(Brushes.White, e.Bounds.X, e.Bounds.Y + 1, e.Bounds.Width, e.Bounds.Height-2);
-                g.DrawRectangle(new Pen(Brushes.LightGray, .4f), e.Bounds.X, e.Bounds.Y, e.Bounds.Width, e.Bounds.Height);
+                using (Pen pen = new Pen(Brushes.LightGray, .4f))
+                    g.DrawRectangle(pen, e.Bounds.X, e.Bounds.Y, e.Bounds.Width, e.Bounds.Height);
                 g.DrawString(title, this.titleFont, Brushes.SteelBlue, e.Bounds.X + this.leftMargin + 8,
                     e.Bounds.Y + this.topMargin);
                 g.DrawString(description, this.descriptionFont, Brushes.Black,

@@ -62,7 +62,8 @@ namespace LanteDex.WordFrame.Install.UI.Controls
     {
       // For example, Opacity 128 on the default black BackColor gives a half-dark fill.
       Color color = Color.FromArgb(Opacity, this.BackColor);
-      e.Graphics.FillRectangle(new SolidBrush(color), e.ClipRectangle);
+      using (SolidBrush brush = new SolidBrush(color))
+        e.Graphics.FillRectangle(brush, e.ClipRectangle);
     }
 
     /// <summary>

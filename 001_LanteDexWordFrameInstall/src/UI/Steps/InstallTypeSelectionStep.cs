@@ -71,7 +71,10 @@ namespace LanteDex.WordFrame.Install.UI.Steps
                 {
                     pbxInfo2.Visible = true;
                     lblInfo2.Visible = true;
-                    lblInfo2.Text = "The WordFrame-Agent service v." + installedAgentVersion + " is already installed. No updates are available or found.";
+                    if (installedAgentVersion == -1)
+                        lblInfo2.Text = "The WordFrame-Agent service is not installed. No setup is available or found.";
+                    else
+                        lblInfo2.Text = "The WordFrame-Agent service v." + installedAgentVersion + " is already installed. No updates are available or found.";
                 }
                 else
                 {
@@ -83,7 +86,7 @@ namespace LanteDex.WordFrame.Install.UI.Steps
                         this.rbtnAgent.Text = "just update the WordFrame agent windows service from v." + installedAgentVersion + " to v." + setupAgentVersion;
 
                 }
-                rbtnLocalInstall.Checked = !rbtnWebInstall.Visible && !rbtnAgent.Visible;
+                rbtnLocalInstall.Checked = rbtnLocalInstall.Checked || (!rbtnWebInstall.Visible && !rbtnAgent.Visible);
                 if (!rbtnLocalInstall.Checked)
                 {
                     rbtnLocalInstall.Checked = !rbtnWebInstall.Visible && !rbtnAgent.Visible;

@@ -20,10 +20,10 @@ namespace LanteDex.WordFrame.Install.UI.Steps
             // visits.
             Visible = !form.Installer.Settings.IisSettings.CreateWebSitesInsteadOfApplications;
 
-            // This must run before base.Initialize, which sets isInitialized. The site list is
-            // filled only on the first visible entry, so going back and forth does not add
-            // duplicates.
-            if (!isInitialized && Visible)
+            // The site list is filled on the first visible entry while it is still empty, even when
+            // an earlier hidden entry already ran base.Initialize, so going back and forth does not
+            // add duplicates.
+            if (cmbWebSites.Items.Count == 0 && Visible)
             {
                 List<string> sites = form.Installer.IisManager.GetAllSites();
 
@@ -32,7 +32,10 @@ namespace LanteDex.WordFrame.Install.UI.Steps
                     cmbWebSites.Items.Add(site);
                 }
 
-                cmbWebSites.SelectedIndex = 0;
+                if (cmbWebSites.Items.Count > 0)
+                {
+                    cmbWebSites.SelectedIndex = 0;
+                }
             }
 
             base.Initialize(form, workflowAction);
@@ -117,6 +120,12 @@ namespace LanteDex.WordFrame.Install.UI.Steps
             if (string.IsNullOrEmpty(tbxInstanceName.Text))
             {
                 ShowValidationError("Instance name is not specified.");
+                return false;
+            }
+
+            if (cmbWebSites.SelectedItem == null)
+            {
+                ShowValidationError("Web site is not specified.");
                 return false;
             }
 

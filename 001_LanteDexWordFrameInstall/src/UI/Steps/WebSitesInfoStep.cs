@@ -227,7 +227,18 @@ namespace LanteDex.WordFrame.Install.UI.Steps
             }
 
             // Make sure that the instance folder is available to use
-            if (!ValidateInstanceFolderAvailability())
+            bool instanceFolderAvailable;
+            try
+            {
+                instanceFolderAvailable = ValidateInstanceFolderAvailability();
+            }
+            catch (Exception ex)
+            {
+                ShowValidationError("Destination folder is not valid." + Environment.NewLine + ex.Message);
+                tbxInstallDirectory.Focus();
+                return false;
+            }
+            if (!instanceFolderAvailable)
             {
                 ShowValidationError("A folder for specified instance name already exists and it is not empty. Specify different instance name.");
                 tbxInstanceName.SelectAll();
@@ -254,9 +265,9 @@ namespace LanteDex.WordFrame.Install.UI.Steps
 
             // Make sure that the public site port user entered is valid number
             int port;
-            // Only the format is checked here. The parsed value is discarded, and later
-            // comparisons use the trimmed text.
-            if (!Int32.TryParse(tbxSitePort.Text, out port))
+            // The format and the range 1 to 65535 are checked here. The parsed value is discarded,
+            // and later comparisons use the trimmed text.
+            if (!Int32.TryParse(tbxSitePort.Text, out port) || port < 1 || port > 65535)
             {
                 ShowValidationError("Specified public site port is not valid.");
                 tbxSitePort.SelectAll();
@@ -265,7 +276,7 @@ namespace LanteDex.WordFrame.Install.UI.Steps
             }
 
             // Make sure that the core site port user entered is valid number
-            if (!Int32.TryParse(tbxCorePort.Text, out port))
+            if (!Int32.TryParse(tbxCorePort.Text, out port) || port < 1 || port > 65535)
             {
                 ShowValidationError("Specified core site port is not valid.");
                 tbxCorePort.SelectAll();
@@ -274,7 +285,7 @@ namespace LanteDex.WordFrame.Install.UI.Steps
             }
 
             // Make sure that core site and public site are not conflict with each other
-            if (tbxSiteHost.Text.Trim() == tbxCoreHost.Text.Trim() &&
+            if (string.Equals(tbxSiteHost.Text.Trim(), tbxCoreHost.Text.Trim(), StringComparison.OrdinalIgnoreCase) &&
                     tbxSitePort.Text.Trim() == tbxCorePort.Text.Trim() &&
                     cmbSiteIPAddresses.SelectedIndex == cmbCoreIPAddresses.SelectedIndex)
             {
@@ -405,7 +416,7 @@ namespace LanteDex.WordFrame.Install.UI.Steps
             // Hostnames may contain only letters, digits, dots and the hyphen ('-').
             foreach (char character in hostname)
             {
-                if (!char.IsLetterOrDigit(character) && character != '-' && character != '.')
+                if (!(character < 128 && char.IsLetterOrDigit(character)) && character != '-' && character != '.')
                 {
                     errorMessage = Environment.NewLine + "The hostname may contain only the ASCII letters 'a' through 'z' (in a case-insensitive manner),the digits '0' through '9', dot (.) and the hyphen (‐)";
                     return false;
@@ -524,11 +535,11 @@ namespace LanteDex.WordFrame.Install.UI.Steps
                     // Check if specified site IP address, port and hostname are used by 
                     // any other web site on current host
                     if ((sitePort == port) &&
-                        (hostName == host) &&
+                        string.Equals(hostName, host, StringComparison.OrdinalIgnoreCase) &&
                         (siteIPAddress == ipAddressForSiteBinding))
                     {
-                        // All three parts must match exactly as strings for the binding to count
-                        // as taken.
+                        // All three parts must match as strings, the host name in any case, for
+                        // the binding to count as taken.
                         return false;
                     }
                 }
@@ -557,13 +568,13 @@ namespace LanteDex.WordFrame.Install.UI.Steps
             Form.Installer.Settings.IisSettings.InstanceName = tbxInstanceName.Text;
 
             // Save public site settings
-            Form.Installer.Settings.IisSettings.SiteHost = tbxSiteHost.Text;
-            Form.Installer.Settings.IisSettings.SitePort = tbxSitePort.Text;
+            Form.Installer.Settings.IisSettings.SiteHost = tbxSiteHost.Text.Trim();
+            Form.Installer.Settings.IisSettings.SitePort = tbxSitePort.Text.Trim();
             Form.Installer.Settings.IisSettings.SiteIPAddress = this.SiteIPAddress;
 
             // Save core site settings
-            Form.Installer.Settings.IisSettings.CoreHost = tbxCoreHost.Text;
-            Form.Installer.Settings.IisSettings.CorePort = tbxCorePort.Text;
+            Form.Installer.Settings.IisSettings.CoreHost = tbxCoreHost.Text.Trim();
+            Form.Installer.Settings.IisSettings.CorePort = tbxCorePort.Text.Trim();
             Form.Installer.Settings.IisSettings.CoreIPAddress = this.CoreIPAddress;
         }
 
