@@ -7,7 +7,7 @@ dotnet build LanteDex.WordFrame.sln -nologo -v q
 stubs/start.sh
 . stubs/env.sh
 mkdir -p "$WF_SCRATCH/app" "$WF_SCRATCH/run"
-cp -r 001_LanteDexWordFrameInstall/bin/Debug/net48/. "$WF_SCRATCH/app"
+cp -r src/LanteDex.WordFrame.Install/bin/Debug/net48/. "$WF_SCRATCH/app"
 cd "$WF_SCRATCH/run"
 [ -n "${DISPLAY:-}" ] || exec xvfb-run -a -s "-screen 0 1024x768x24" mono "$WF_SCRATCH/app/LanteDex.WordFrame.Install.exe"
 exec mono "$WF_SCRATCH/app/LanteDex.WordFrame.Install.exe"

@@ -22,7 +22,7 @@ done
 printf '<agent version="%s">\n  <location>%s/agent-%s.zip</location>\n</agent>\n' "$version" "$url" "$version" > "$out/agent.xml"
 
 # Two templates from the sample core database, made once.
-example=$root/002_LanteDexWordFramePresets/example/bin/Debug/net48/LanteDex.WordFrame.Presets.Example.exe
+example=$root/src/LanteDex.WordFrame.Presets/example/bin/Debug/net48/LanteDex.WordFrame.Presets.Example.exe
 core="Data Source=127.0.0.1,$WF_SQL_PORT;Initial Catalog=WordFrameCore;User ID=sa;Password=$WF_SA_PASSWORD"
 {
     echo '<presets minRequiredInstallerVersion="1">'
