@@ -242,7 +242,7 @@ namespace LanteDex.WordFrame.Presets
         /// <returns></returns>
         internal static Stream CreateZipFile(string zipFileName, string archiveRootFolder)
         {
-            ZipFile2.CompressFolder(archiveRootFolder, zipFileName);
+            ZipArchiver.CompressFolder(archiveRootFolder, zipFileName);
             return File.OpenRead(zipFileName);
         }
 
@@ -498,7 +498,7 @@ namespace LanteDex.WordFrame.Presets
                 }
 
                 zipFileStream.Seek(0, SeekOrigin.Begin);
-                if (!ZipFile2.ExtractFile(zipFileStream, presetFolder))
+                if (!ZipArchiver.ExtractFile(zipFileStream, presetFolder))
                 {
                     zipFileStream.Seek(0, SeekOrigin.Begin);
                     Compression.ZipFile presetZipFile = Compression.ZipFile.Read(zipFileStream);

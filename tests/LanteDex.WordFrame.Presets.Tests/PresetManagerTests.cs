@@ -16,7 +16,7 @@ namespace LanteDex.WordFrame.Presets.Tests
         {
             Directory.CreateDirectory(Path.Combine(work, "Preset", "DatabaseBackups"));
             File.WriteAllText(Path.Combine(work, "Preset", "DatabaseBackups", "WF_Core.bak"), "backup");
-            ZipFile2.CompressFolder(Path.Combine(work, "Preset"), Path.Combine(work, "preset.zip"));
+            ZipArchiver.CompressFolder(Path.Combine(work, "Preset"), Path.Combine(work, "preset.zip"));
 
             byte[] xml = Encoding.UTF8.GetBytes(new XDocument(new XElement("WordFramePreset",
                 new XElement("Name", new XCData("Demo")),

@@ -40,14 +40,14 @@ namespace LanteDex.WordFrame.Presets.Compression
                 stream.Position -= 4;
                 ushort method;
                 uint crc, compressedSize;
-                string name = ZipFile2.ReadLocalHeader(reader, out method, out crc, out compressedSize);
+                string name = ZipArchiver.ReadLocalHeader(reader, out method, out crc, out compressedSize);
                 string tempFile = null;
                 if (!name.EndsWith("/"))
                 {
                     tempFile = Path.Combine(tempFolder, zipFile.entries.Count.ToString());
                     using (Stream output = File.Create(tempFile))
                     {
-                        ZipFile2.ReadEntryData(stream, method, crc, compressedSize, output, crc32);
+                        ZipArchiver.ReadEntryData(stream, method, crc, compressedSize, output, crc32);
                     }
                 }
                 zipFile.entries.Add(new KeyValuePair<string, string>(name, tempFile));
@@ -64,7 +64,7 @@ namespace LanteDex.WordFrame.Presets.Compression
         {
             foreach (KeyValuePair<string, string> entry in entries)
             {
-                string path = ZipFile2.GetEntryPath(folder, entry.Key);
+                string path = ZipArchiver.GetEntryPath(folder, entry.Key);
                 if (entry.Value == null)
                 {
                     Directory.CreateDirectory(path);

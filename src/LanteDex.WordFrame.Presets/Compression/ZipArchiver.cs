@@ -8,7 +8,7 @@ namespace LanteDex.WordFrame.Presets.Compression
     /// <summary>
     /// Writes a folder into a ZIP archive (deflate) and extracts such an archive through its central directory.
     /// </summary>
-    internal static class ZipFile2
+    internal static class ZipArchiver
     {
         // Size of the end of central directory record without a comment.
         private const int END_RECORD_SIZE = 22;
