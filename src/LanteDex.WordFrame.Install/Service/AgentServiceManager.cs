@@ -109,8 +109,8 @@ namespace LanteDex.WordFrame.Install.Service
 
                 Tracer.WriteLine("The windows service has been installed and started successfully.");
 
-                var isRunning = ServiceInstaller.GetServiceStatus(SERVICE_NAME);
-                if (isRunning == ServiceState.Running)
+                var serviceState = ServiceInstaller.GetServiceStatus(SERVICE_NAME);
+                if (serviceState == ServiceState.Running)
                 {
                     Tracer.WriteLine("Stoping the windows service");
                     ServiceInstaller.StopService(SERVICE_NAME);
@@ -133,20 +133,20 @@ namespace LanteDex.WordFrame.Install.Service
 
         private void CopyAgentFiles()
         {
-            var max = 30;
+            var attemptsLeft = 30;
 
             while (true)
             {
 
                 try
                 {
-                    max = max - 1;
+                    attemptsLeft = attemptsLeft - 1;
 
                     if (!Directory.Exists(AgentInstalledLocation))
                         Directory.CreateDirectory(AgentInstalledLocation);
 
-                    var oDirectoryInfo = new DirectoryInfo(AgentSetupLocation);
-                    var filesArray = oDirectoryInfo.GetFiles();
+                    var setupDirectory = new DirectoryInfo(AgentSetupLocation);
+                    var filesArray = setupDirectory.GetFiles();
 
                     string newFilePath;
                     foreach (var file in filesArray)
@@ -166,7 +166,7 @@ namespace LanteDex.WordFrame.Install.Service
                 }
                 catch
                 {
-                    if (max == 0)
+                    if (attemptsLeft == 0)
                         throw new Exception("Unable to copy the files for new version of wordframe agent service.");
 
                     Thread.Sleep(1000);
@@ -188,12 +188,12 @@ namespace LanteDex.WordFrame.Install.Service
                 var request = (HttpWebRequest)WebRequest.Create(new Uri(AgentXmlUrl));
                 request.Timeout = 30000;
 
-                string reader;
+                string agentXml;
                 using (var contentStream = request.GetResponse().GetResponseStream())
                 {
-                    reader = new StreamReader(contentStream).ReadToEnd();
+                    agentXml = new StreamReader(contentStream).ReadToEnd();
                 }
-                var document = XDocument.Parse(reader);
+                var document = XDocument.Parse(agentXml);
 
                 Tracer.WriteLine("The latest WordFrame agent service information has been downloaded successfully.");
 
@@ -259,7 +259,7 @@ namespace LanteDex.WordFrame.Install.Service
         private static void DownloadLatestAgentArchive(string downloadLocation, Stream outputStream)
         {
             var request = (HttpWebRequest)WebRequest.Create(new Uri(downloadLocation));
-            request.Timeout = -1; // infinite
+            request.Timeout = Timeout.Infinite;
             using (var response = request.GetResponse())
             {
                 var contentStream = response.GetResponseStream();

@@ -120,11 +120,11 @@ namespace LanteDex.WordFrame.Install.IIS.V6
         /// entries in order. A map counts as present when any entry starts with the same "*,&lt;dll
         /// path&gt;" prefix, whatever verbs follow, and then nothing is written.
         /// </summary>
-        private void SetScriptMaps(IADs obj)
+        private void SetScriptMaps(IADs virtualDir)
         {
             string winFolder = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
 
-            object[] scriptMaps = (object[]) obj.Get("ScriptMaps");
+            object[] scriptMaps = (object[]) virtualDir.Get("ScriptMaps");
             ArrayList scriptMapsList = new ArrayList(scriptMaps);
 
             // The two branches differ only in Framework versus Framework64.
@@ -144,8 +144,8 @@ namespace LanteDex.WordFrame.Install.IIS.V6
                 {
                     // The new map is appended after all existing entries.
                     scriptMapsList.Add(String.Format(@"*,{0}\Microsoft.NET\Framework\v4.0.30319\aspnet_isapi.dll,1,GET,HEAD,POST,DEBUG", winFolder));
-                    obj.Put("ScriptMaps", scriptMapsList.ToArray());
-                    obj.SetInfo();
+                    virtualDir.Put("ScriptMaps", scriptMapsList.ToArray());
+                    virtualDir.SetInfo();
                 }
             }
             else // 64bit system
@@ -163,8 +163,8 @@ namespace LanteDex.WordFrame.Install.IIS.V6
                 if (!found)
                 {
                     scriptMapsList.Add(String.Format(@"*,{0}\Microsoft.NET\Framework64\v4.0.30319\aspnet_isapi.dll,1,GET,HEAD,POST,DEBUG", winFolder));
-                    obj.Put("ScriptMaps", scriptMapsList.ToArray());
-                    obj.SetInfo();
+                    virtualDir.Put("ScriptMaps", scriptMapsList.ToArray());
+                    virtualDir.SetInfo();
                 }
             }
         }
@@ -211,12 +211,12 @@ namespace LanteDex.WordFrame.Install.IIS.V6
             DirectoryEntry dirEntry = new DirectoryEntry(virtualDirFullPath);
             IADsContainer container = (IADsContainer)dirEntry.NativeObject;
             // The new key is named by the last path segment only.
-            IADs newSite = (IADs)container.Create("IIsWebVirtualDir", applicationPath);
+            IADs newApplication = (IADs)container.Create("IIsWebVirtualDir", applicationPath);
 
-            newSite.Put("Path", physicalPath);
-            newSite.Put("AppPoolId", applicationPool);
+            newApplication.Put("Path", physicalPath);
+            newApplication.Put("AppPoolId", applicationPool);
             // The friendly name is the site name, not the application name.
-            newSite.Put("AppFriendlyName", siteName);
+            newApplication.Put("AppFriendlyName", siteName);
 
             // fullAppPath goes to aspnet_regiis and AppRoot adds the /LM prefix. For site 3 and
             // "blog/app" they are /W3SVC/3/Root/blog/app and /LM/W3SVC/3/Root/blog/app.
@@ -225,26 +225,26 @@ namespace LanteDex.WordFrame.Install.IIS.V6
             {
                 fullAppPath = String.Format("/W3SVC/{0}/Root/{1}/{2}", site.Id, virtualDirectoryPath, applicationPath);
 
-                newSite.Put("AppRoot", String.Format("/LM/W3SVC/{0}/Root/{1}/{2}", site.Id, virtualDirectoryPath,
+                newApplication.Put("AppRoot", String.Format("/LM/W3SVC/{0}/Root/{1}/{2}", site.Id, virtualDirectoryPath,
                                                      applicationPath));
             }
             else
             {
                 fullAppPath = String.Format("/W3SVC/{0}/Root/{1}", site.Id, applicationPath);
 
-                newSite.Put("AppRoot", String.Format("/LM/W3SVC/{0}/Root/{1}", site.Id, applicationPath));
+                newApplication.Put("AppRoot", String.Format("/LM/W3SVC/{0}/Root/{1}", site.Id, applicationPath));
             }
 
-            newSite.Put("AppIsolated", "2");
-            newSite.Put("AuthFlags", "21");
-            newSite.Put("DirBrowseFlags", "1073741886");
-            newSite.Put("AccessFlags", "513");
-            newSite.Put("DefaultDoc", "Default.aspx");
-            newSite.SetInfo();
+            newApplication.Put("AppIsolated", "2");
+            newApplication.Put("AuthFlags", "21");
+            newApplication.Put("DirBrowseFlags", "1073741886");
+            newApplication.Put("AccessFlags", "513");
+            newApplication.Put("DefaultDoc", "Default.aspx");
+            newApplication.SetInfo();
 
             // The directory must be committed before its script maps are read and before
             // aspnet_regiis runs against it.
-            SetScriptMaps(newSite);
+            SetScriptMaps(newApplication);
             RegisterAspNet4ForSite(fullAppPath);
         }
 
@@ -298,14 +298,14 @@ namespace LanteDex.WordFrame.Install.IIS.V6
 
             DirectoryEntry dirEntry = new DirectoryEntry("IIS://LocalHost/W3SVC/" + site.Id + "/Root" );
             IADsContainer container = (IADsContainer)dirEntry.NativeObject;
-            IADs newSite = (IADs)container.Create("IIsWebVirtualDir", virtualDirectoryPath);
+            IADs newVirtualDir = (IADs)container.Create("IIsWebVirtualDir", virtualDirectoryPath);
 
-            newSite.Put("Path", physicalPath);
-            newSite.Put("AppFriendlyName", virtualDirectoryPath);
-            newSite.Put("AuthFlags", "21");
-            newSite.Put("DirBrowseFlags", "1073741886");
-            newSite.Put("AccessFlags", "513");
-            newSite.SetInfo();
+            newVirtualDir.Put("Path", physicalPath);
+            newVirtualDir.Put("AppFriendlyName", virtualDirectoryPath);
+            newVirtualDir.Put("AuthFlags", "21");
+            newVirtualDir.Put("DirBrowseFlags", "1073741886");
+            newVirtualDir.Put("AccessFlags", "513");
+            newVirtualDir.SetInfo();
         }
 
         /// <summary>
@@ -336,8 +336,7 @@ namespace LanteDex.WordFrame.Install.IIS.V6
         public override bool IsAvailableAppPool(string appPoolId)
         {
             // Available means no pool with this id exists.
-            IisApplicationPool appPool = IisApplicationPool.Find(appPoolId);
-            return (appPool == null);
+            return IisApplicationPool.Find(appPoolId) == null;
         }
 
         /// <summary>
@@ -349,8 +348,7 @@ namespace LanteDex.WordFrame.Install.IIS.V6
         /// </returns>
         public override bool IsAvailableSite(string siteName)
         {
-            IisSite site = IisSite.Find(siteName);
-            return (site == null);
+            return IisSite.Find(siteName) == null;
         }
 
         /// <summary>
@@ -491,14 +489,14 @@ namespace LanteDex.WordFrame.Install.IIS.V6
             IADs iis = (IADs)iisDirEntry.NativeObject;
             // The whole restriction list is read, rebuilt in the same order and written back in
             // one Put.
-            object[] webServiceExtentions = (object[]) iis.Get("WebSvcExtRestrictionList");
+            object[] webServiceExtensions = (object[]) iis.Get("WebSvcExtRestrictionList");
 
-            ArrayList newWebServiceExtentions = new ArrayList();
+            ArrayList newWebServiceExtensions = new ArrayList();
 
             bool found = false;
-            for (int i = 0; i < webServiceExtentions.Length; i++)
+            for (int i = 0; i < webServiceExtensions.Length; i++)
             {
-                string extension = (string) webServiceExtentions[i];
+                string extension = (string) webServiceExtensions[i];
 
                 if (Is32BitOS())
                 {
@@ -509,22 +507,22 @@ namespace LanteDex.WordFrame.Install.IIS.V6
                     {
                         // A match is rewritten in the leading-1 form, using the current casing of
                         // winFolder.
-                        newWebServiceExtentions.Add(String.Format(@"{0},{1}\Microsoft.NET\Framework{2}\v4.0.30319\aspnet_isapi.dll,0,ASP.NET v4.0.30319,ASP.NET v4.0.30319", 1, winFolder, String.Empty));
+                        newWebServiceExtensions.Add(String.Format(@"{0},{1}\Microsoft.NET\Framework{2}\v4.0.30319\aspnet_isapi.dll,0,ASP.NET v4.0.30319,ASP.NET v4.0.30319", 1, winFolder, String.Empty));
                         found = true;
                     }
                     else
-                        newWebServiceExtentions.Add(extension);
+                        newWebServiceExtensions.Add(extension);
                 }
                 else
                 {
                     if (extension.ToLowerInvariant() == String.Format(@"{0},{1}\Microsoft.NET\Framework{2}\v4.0.30319\aspnet_isapi.dll,0,ASP.NET v4.0.30319,ASP.NET v4.0.30319", 1, winFolder, @"64").ToLowerInvariant()
                      || extension.ToLowerInvariant() == String.Format(@"{0},{1}\Microsoft.NET\Framework{2}\v4.0.30319\aspnet_isapi.dll,0,ASP.NET v4.0.30319,ASP.NET v4.0.30319", 0, winFolder, @"64").ToLowerInvariant())
                     {
-                        newWebServiceExtentions.Add(String.Format(@"{0},{1}\Microsoft.NET\Framework{2}\v4.0.30319\aspnet_isapi.dll,0,ASP.NET v4.0.30319,ASP.NET v4.0.30319", 1, winFolder, 64));
+                        newWebServiceExtensions.Add(String.Format(@"{0},{1}\Microsoft.NET\Framework{2}\v4.0.30319\aspnet_isapi.dll,0,ASP.NET v4.0.30319,ASP.NET v4.0.30319", 1, winFolder, 64));
                         found = true;
                     }
                     else
-                        newWebServiceExtentions.Add(extension);
+                        newWebServiceExtensions.Add(extension);
                 }
             }
 
@@ -533,16 +531,16 @@ namespace LanteDex.WordFrame.Install.IIS.V6
             {
                 if (Is32BitOS())
                 {
-                    newWebServiceExtentions.Add(String.Format(@"{0},{1}\Microsoft.NET\Framework{2}\v4.0.30319\aspnet_isapi.dll,0,ASP.NET v4.0.30319,ASP.NET v4.0.30319", 1, winFolder, string.Empty));
+                    newWebServiceExtensions.Add(String.Format(@"{0},{1}\Microsoft.NET\Framework{2}\v4.0.30319\aspnet_isapi.dll,0,ASP.NET v4.0.30319,ASP.NET v4.0.30319", 1, winFolder, string.Empty));
                 }
                 else
                 {
-                    newWebServiceExtentions.Add(String.Format(@"{0},{1}\Microsoft.NET\Framework{2}\v4.0.30319\aspnet_isapi.dll,0,ASP.NET v4.0.30319,ASP.NET v4.0.30319", 1, winFolder, 64));
+                    newWebServiceExtensions.Add(String.Format(@"{0},{1}\Microsoft.NET\Framework{2}\v4.0.30319\aspnet_isapi.dll,0,ASP.NET v4.0.30319,ASP.NET v4.0.30319", 1, winFolder, 64));
                 } 
             }
 
             // Entries are only ever kept, rewritten or appended, never removed.
-            iis.Put("WebSvcExtRestrictionList", newWebServiceExtentions.ToArray());
+            iis.Put("WebSvcExtRestrictionList", newWebServiceExtensions.ToArray());
             iis.SetInfo();
         }
 
@@ -558,7 +556,7 @@ namespace LanteDex.WordFrame.Install.IIS.V6
             const string aspnetRegIis = @"{0}\Microsoft.NET\Framework{1}\v4.0.30319\aspnet_regiis.exe";
             // With C:\Windows on 64-bit Windows this gives
             // C:\Windows\Microsoft.NET\Framework64\v4.0.30319\aspnet_regiis.exe.
-            string aspnetRegIisExe = String.Format(aspnetRegIis, winFolder, Is32BitOS() ? (string)String.Empty : @"64");
+            string aspnetRegIisExe = String.Format(aspnetRegIis, winFolder, Is32BitOS() ? String.Empty : @"64");
             if (!File.Exists(aspnetRegIisExe))
             {
                 throw new Exception("Unable to find ASP.NET 4.");

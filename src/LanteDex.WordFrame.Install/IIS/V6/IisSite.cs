@@ -27,8 +27,8 @@ namespace LanteDex.WordFrame.Install.IIS.V6
             var sites = new IisSiteCollection();
             IisSiteBindingCollection allBindings = IisSiteBinding.GetAllIisSitesBindings();
 
-            var w3Site = new DirectoryEntry("IIS://localhost/w3svc");
-            foreach (DirectoryEntry child in w3Site.Children)
+            var w3svcEntry = new DirectoryEntry("IIS://localhost/w3svc");
+            foreach (DirectoryEntry child in w3svcEntry.Children)
             {
                 // Only web sites; AppPools, Filters and Info are other schema classes.
                 if (child.SchemaClassName == "IIsWebServer")

@@ -34,25 +34,25 @@ namespace LanteDex.WordFrame.Install.IIS.V6
 
         public static IisSiteBinding Find(string port, string hostAddress, string ipAddress)
         {
-            IisSiteBindingCollection allSites = GetAllIisSitesBindings();
+            IisSiteBindingCollection allBindings = GetAllIisSitesBindings();
             // Plain string equality is used, so case and empty versus null both matter. Returns
             // null when nothing matches.
-            return allSites.Where(b => b.Port == port && b.HostAddress == hostAddress && b.IPAddress == ipAddress).FirstOrDefault();
+            return allBindings.Where(b => b.Port == port && b.HostAddress == hostAddress && b.IPAddress == ipAddress).FirstOrDefault();
         }
 
         public static IisSiteBindingCollection GetAllIisSitesBindings()
         {
             var result = new IisSiteBindingCollection();
-            var w3Site = new DirectoryEntry("IIS://localhost/w3svc");
-            foreach (DirectoryEntry d in w3Site.Children)
+            var w3svcEntry = new DirectoryEntry("IIS://localhost/w3svc");
+            foreach (DirectoryEntry d in w3svcEntry.Children)
             {
                 if (d.SchemaClassName == "IIsWebServer")
                 {
                     // SiteId is taken from this entry's name, which is the numeric child name
                     // under w3svc.
-                    var w3SiteId = new DirectoryEntry("IIS://localhost/w3svc/" + d.Name);
-                    var w3SiteIdADS = (IADs)w3SiteId.NativeObject;
-                    var bindings = (object[])w3SiteIdADS.Get("ServerBindings");
+                    var siteEntry = new DirectoryEntry("IIS://localhost/w3svc/" + d.Name);
+                    var siteAds = (IADs)siteEntry.NativeObject;
+                    var bindings = (object[])siteAds.Get("ServerBindings");
 
                     foreach (var bindProp in bindings)
                     {
@@ -68,7 +68,7 @@ namespace LanteDex.WordFrame.Install.IIS.V6
                             var port = parts[1];
                             var host = parts[2];
 
-                            result.Add(new IisSiteBinding(w3SiteId.Name, port, host, ip));
+                            result.Add(new IisSiteBinding(siteEntry.Name, port, host, ip));
                         }
                     }                    
                 }

@@ -12,9 +12,9 @@ namespace LanteDex.WordFrame.Install.IIS.V6
             for (int i = 0; i < this.Count; i++)
             {
                 if (i < (this.Count - 1))
-                    bindings.AppendLine(((Object)this[i]).ToString());
+                    bindings.AppendLine(this[i].ToString());
                 else
-                    bindings.Append(((Object)this[i]).ToString());
+                    bindings.Append(this[i].ToString());
             }
             return bindings.ToString();
         }

@@ -5,7 +5,7 @@ namespace LanteDex.WordFrame.Install.IIS.V6
     public class IisSiteDirectory
     {
         public string Id { get; set; }
-        public string FriedlyName { get; set; }
+        public string FriendlyName { get; set; }
         public IisSiteDirectoryType DirectoryType { get; set; } //app or vdir
         public IisSiteDirectory ParentDirectory { get; set; }
         public IisSiteDirectoryCollection Children { get; set; }
@@ -24,7 +24,7 @@ namespace LanteDex.WordFrame.Install.IIS.V6
             result.Id = adsDirEntryNativeObject.Name;
             // Read through the native ADSI object because the friendly name is fetched by property
             // name.
-            result.FriedlyName = (string)adsDirEntryNativeObject.Get("AppFriendlyName");
+            result.FriendlyName = (string)adsDirEntryNativeObject.Get("AppFriendlyName");
             result.ParentDirectory = parentDirectory;
             result.Children = new IisSiteDirectoryCollection();
 

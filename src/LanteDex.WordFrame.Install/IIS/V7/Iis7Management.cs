@@ -395,19 +395,19 @@ namespace LanteDex.WordFrame.Install.IIS.V7
         #region Incremental Site ID Registry Utility
         public static bool IsIncrementalSiteIDCreationSet()
         {
-            RegistryKey appHostKey = null;
+            RegistryKey inetMgrParametersKey = null;
 
             try
             {
-                appHostKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\InetMgr\\Parameters", false);
-                if (appHostKey == null)
+                inetMgrParametersKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\InetMgr\\Parameters", false);
+                if (inetMgrParametersKey == null)
                 {
                     return false;
                 }
 
                 // A missing value reads as 0, giving false. A value that is not an int fails the
                 // cast and is caught, also giving false.
-                var incrementalSiteIDCreation = (int) appHostKey.GetValue("IncrementalSiteIDCreation", 0);
+                var incrementalSiteIDCreation = (int) inetMgrParametersKey.GetValue("IncrementalSiteIDCreation", 0);
 
                 if (incrementalSiteIDCreation == 1)
                 {
@@ -421,9 +421,9 @@ namespace LanteDex.WordFrame.Install.IIS.V7
             finally
             {
                 // The key is closed on every path, including the early returns.
-                if (appHostKey != null)
+                if (inetMgrParametersKey != null)
                 {
-                    appHostKey.Close();
+                    inetMgrParametersKey.Close();
                 }
             }
 
