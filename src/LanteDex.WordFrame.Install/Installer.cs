@@ -154,12 +154,12 @@ namespace LanteDex.WordFrame.Install
         /// </summary>
         public StepControl CreateStepControl(Type controlType)
         {
-            System.Reflection.ConstructorInfo ctors = controlType.GetConstructor(new Type[] { });
-            StepControl StepControl = (StepControl)ctors.Invoke(new object[] { });
+            System.Reflection.ConstructorInfo constructor = controlType.GetConstructor(new Type[] { });
+            StepControl stepControl = (StepControl)constructor.Invoke(new object[] { });
 
             // Set It Up
-            StepControl.Dock = System.Windows.Forms.DockStyle.Fill;
-            return StepControl;
+            stepControl.Dock = System.Windows.Forms.DockStyle.Fill;
+            return stepControl;
 
         }
 
@@ -527,10 +527,10 @@ namespace LanteDex.WordFrame.Install
             Tracer.WriteLine("The destination folders has been setup successfully.");
 
             //// Setup the site application pools..
-            string PublicSiteAppPoolName = IisPrefix + "WFISite";
+            string PublicSiteAppPoolName = IisPrefix + IisSettings.SITE_NAME_SUFFIX;
             // With InstanceName "Demo" the pools are "DemoWFISite" and "DemoWFICore". The sites
-            // below get the same names, since siteName is the same InstanceName.
-            string CoreSiteAppPool = IisPrefix + "WFICore";
+            // below get the same names, FullSiteName and FullCoreName.
+            string CoreSiteAppPool = IisPrefix + IisSettings.CORE_NAME_SUFFIX;
 
             Tracer.WriteLine(string.Format("Start creating IIS application pool '{0}'", PublicSiteAppPoolName));
             iisManager.CreateAppPool(PublicSiteAppPoolName);
@@ -545,23 +545,21 @@ namespace LanteDex.WordFrame.Install
             Tracer.WriteLine("Starting creation of the web sites.");
 
             // Create the public web site.
-            
-            string siteName = iisSettings.InstanceName;
 
-            Tracer.WriteLine(string.Format("Start creating public web site '{0}'", siteName + "WFISite"));
+            Tracer.WriteLine(string.Format("Start creating public web site '{0}'", iisSettings.FullSiteName));
 
             // The public site uses the Site* host, port and IP. The administrative site uses the
             // Core* values.
-            iisManager.CreateSite(siteName + "WFISite", iisSettings.SiteHost, iisSettings.SitePort,
+            iisManager.CreateSite(iisSettings.FullSiteName, iisSettings.SiteHost, iisSettings.SitePort,
                 iisSettings.SiteIPAddress, PublicSiteAppPoolName, Settings.DirectorySettings.WFISiteRootFolder);
             
-            Tracer.WriteLine(string.Format("The public web site '{0}' has been created successfully.", siteName + "WFISite"));
+            Tracer.WriteLine(string.Format("The public web site '{0}' has been created successfully.", iisSettings.FullSiteName));
 
             // Create the core Web Site
-            Tracer.WriteLine(string.Format("Start creating administrative web site '{0}'", siteName + "WFICore"));
-            iisManager.CreateSite(siteName + "WFICore", iisSettings.CoreHost, iisSettings.CorePort,
+            Tracer.WriteLine(string.Format("Start creating administrative web site '{0}'", iisSettings.FullCoreName));
+            iisManager.CreateSite(iisSettings.FullCoreName, iisSettings.CoreHost, iisSettings.CorePort,
                 iisSettings.CoreIPAddress, CoreSiteAppPool, Settings.DirectorySettings.WFICoreRootFolder);
-            Tracer.WriteLine(string.Format("The administrative web site '{0}' has been created successfully.", siteName + "WFICore"));
+            Tracer.WriteLine(string.Format("The administrative web site '{0}' has been created successfully.", iisSettings.FullCoreName));
 
             // Create a new DB Login if needed.
             if (Settings.DatabaseSettings.CreateNewDatabaseUser)
@@ -578,7 +576,7 @@ namespace LanteDex.WordFrame.Install
             Tracer.WriteLine("Initializing template file manager.");
             // The web-selected preset is used when set. Otherwise LocalSelectedPreset must be set,
             // or reading its PresetInfo throws.
-            PresetManager tfm = new PresetManager();
+            PresetManager presetManager = new PresetManager();
 
             // Restore the template.
             PresetInfo restoredPresetInfo = Settings.WebSelectedPreset != null ? Settings.WebSelectedPreset.PresetInfo : Settings.LocalSelectedPreset.PresetInfo;
@@ -612,7 +610,7 @@ namespace LanteDex.WordFrame.Install
             }
 
             Tracer.WriteLine(string.Format("Starting installation of the template '{0}'.", restoredPresetInfo.Name));
-            tfm.RestorePreset(restoredPresetInfo);
+            presetManager.RestorePreset(restoredPresetInfo);
 
             Tracer.WriteLine(string.Format("The template '{0}' has been installed successfully.", restoredPresetInfo.Name));
         }

@@ -26,7 +26,7 @@ namespace LanteDex.WordFrame.Install
             // the checks before Application.Run escape Main.
             Application.ThreadException += UnhandledThreadException;
 
-            Tracer.WriteLine("Starting platform installer v" + 1 + "." + 0 + "." + 9);
+            Tracer.WriteLine("Starting platform installer v" + Installer.INSTALLER_MAJOR_VERSION + "." + Installer.INSTALLER_MINOR_VERSION + "." + Installer.INSTALLER_RELEASE_VERSION);
             
             // The first failing check stops the run. Each check shows its own message box, so the
             // user sees at most one error.
@@ -82,7 +82,7 @@ namespace LanteDex.WordFrame.Install
                 return false;
             }
 
-            if (!ValidationASPNET())
+            if (!ValidateAspNetRequirements())
             {
                 Tracer.WriteLine("IIS not installed.");
                 return false;
@@ -171,7 +171,7 @@ namespace LanteDex.WordFrame.Install
             return true;
         }
 
-        private static bool ValidationASPNET()
+        private static bool ValidateAspNetRequirements()
         {
             // A missing windir throws instead of returning false, so no message box is shown for
             // this case.

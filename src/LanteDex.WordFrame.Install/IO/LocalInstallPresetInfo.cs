@@ -13,8 +13,8 @@ namespace LanteDex.WordFrame.Install.IO {
         /// and Description read from this loaded PresetInfo.
         /// </summary>
         public LocalInstallPresetInfo(string localFilePath) {
-            PresetManager pm = new PresetManager();
-            this.PresetInfo = pm.LoadPresetInformation(localFilePath);
+            PresetManager presetManager = new PresetManager();
+            this.PresetInfo = presetManager.LoadPresetInformation(localFilePath);
             this.LocalFilePath = localFilePath;
         }
     }

@@ -28,7 +28,7 @@ namespace LanteDex.WordFrame.Install.IO
         #region Properties
 
         public string PresetsXmlUrl { get; set; }
-        public int RequiredInstallerVersion { get; set; }
+        public int InstallerVersion { get; set; }
         public XDocument PresetsXmlDocument { get; set; }
 
         public WebInstallPresetInfoCollection Presets { get; set; }
@@ -46,7 +46,7 @@ namespace LanteDex.WordFrame.Install.IO
         private WebInstallPresetManager(string presetsXmlUrl, int installerVersion, string localCacheFolder)
         {
             this.PresetsXmlUrl = presetsXmlUrl;
-            this.RequiredInstallerVersion = installerVersion;
+            this.InstallerVersion = installerVersion;
             LocalCache.LocalCacheFolder = localCacheFolder;
         }
 
@@ -84,8 +84,8 @@ namespace LanteDex.WordFrame.Install.IO
 
                 Tracer.WriteLine("Execute check for minRequiredInstallerVersion.");
                 string minRequiredInstallerVersion = this.PresetsXmlDocument.Root.Attribute("minRequiredInstallerVersion").Value;
-                int intMinReqInsVer = Int32.Parse(minRequiredInstallerVersion);
-                if (intMinReqInsVer > RequiredInstallerVersion)
+                int minRequiredVersion = Int32.Parse(minRequiredInstallerVersion);
+                if (minRequiredVersion > InstallerVersion)
                 {
                     throw new Exception("Download new version of WordFrame Integra installer.");
                 }
@@ -179,7 +179,7 @@ namespace LanteDex.WordFrame.Install.IO
                             byte[] buffer = new byte[bytesPerBuffer];
                             int bytesReceived;
 
-                            while ((bytesReceived = (int)remoteStream.Read(buffer, 0, buffer.Length)) != 0)
+                            while ((bytesReceived = remoteStream.Read(buffer, 0, buffer.Length)) != 0)
                             {
                                 downloadedBytes = downloadedBytes + bytesReceived;
 
