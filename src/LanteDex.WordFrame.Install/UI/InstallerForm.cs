@@ -93,7 +93,7 @@ namespace LanteDex.WordFrame.Install.UI
             Installer.Initialize(this);
             // This appends to the designer title. For example, " WordFrame Integra platform
             // installer" becomes " WordFrame Integra platform installer v1.0.9".
-            Text += string.Format(" v{0}.{1}.{2}", 1, 0, 9);
+            Text += string.Format(" v{0}.{1}.{2}", Installer.INSTALLER_MAJOR_VERSION, Installer.INSTALLER_MINOR_VERSION, Installer.INSTALLER_RELEASE_VERSION);
             
             base.OnShown(e);
         }

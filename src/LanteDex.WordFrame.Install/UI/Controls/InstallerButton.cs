@@ -98,7 +98,7 @@ namespace LanteDex.WordFrame.Install.UI.Controls
 				DrawBtnShadowDown(g);
 				return;
 			}
-			g.DrawImage(ButtonImage, 2, 2, ButtonImage.Width, ButtonImage.Height);
+			g.DrawImage(ButtonImage, ButtonDownCoordsX, ButtonDownCoordsY, ButtonImage.Width, ButtonImage.Height);
 		}
 
 		protected void DrawBitmapUp(Graphics g)
@@ -108,17 +108,17 @@ namespace LanteDex.WordFrame.Install.UI.Controls
 				DrawBitmapGrayUp(g);
 				return;
 			}
-			g.DrawImage(ButtonImage, 1, 0, ButtonImage.Width, ButtonImage.Height);
+			g.DrawImage(ButtonImage, ButtonUpCoordsX, ButtonUpCoordsY, ButtonImage.Width, ButtonImage.Height);
 		}
 
 		protected void DrawBtnShadowDown(Graphics g)
 		{
-			ControlPaint.DrawImageDisabled(g, ButtonImage, 2, 2, Color.Empty);
+			ControlPaint.DrawImageDisabled(g, ButtonImage, ButtonDownCoordsX, ButtonDownCoordsY, Color.Empty);
 		}
 
 		protected void DrawBitmapGrayUp(Graphics g)
 		{
-			ControlPaint.DrawImageDisabled(g, ButtonImage, 1, 0, Color.Empty);
+			ControlPaint.DrawImageDisabled(g, ButtonImage, ButtonUpCoordsX, ButtonUpCoordsY, Color.Empty);
 		}
 
 		protected void DrawBtnUp(Graphics g)
@@ -183,12 +183,12 @@ namespace LanteDex.WordFrame.Install.UI.Controls
 
 		protected void DrawTextDown(Graphics g)
 		{
-			DrawText(g, 2, 2);
+			DrawText(g, ButtonDownCoordsX, ButtonDownCoordsY);
 		}
 
 		protected void DrawTextUp(Graphics g)
 		{
-			DrawText(g, 1, 0);
+			DrawText(g, ButtonUpCoordsX, ButtonUpCoordsY);
 		}
 
 		protected override void OnKeyPress(KeyPressEventArgs e)

@@ -36,7 +36,7 @@ namespace LanteDex.WordFrame.Install.UI.Steps
             // false.
             if (!isInitialized)
             {
-                bool agentUpdateAvailable = Installer.Current.AgentServiceManager.IsAgentUpdated;
+                bool agentUpdated = Installer.Current.AgentServiceManager.IsAgentUpdated;
                 int setupAgentVersion = Installer.Current.AgentServiceManager.GetSetupAgentVersion();
                 int installedAgentVersion = Installer.Current.AgentServiceManager.GetInstalledAgentVersion();
 
@@ -54,7 +54,7 @@ namespace LanteDex.WordFrame.Install.UI.Steps
                 // that is newer than the installed one. For example, installed 4 and setup 5 shows
                 // it, while installed 5 and setup 5 hides it.
                 rbtnAgent.Visible = setupAgentVersion > -1 && installedAgentVersion < setupAgentVersion;
-                if (agentUpdateAvailable && Installer.Current.WebInstallPresetManager.IsConnected)
+                if (agentUpdated && Installer.Current.WebInstallPresetManager.IsConnected)
                 {
                     // The saved type is restored only when the agent is updated and the repository
                     // is connected. Web is never restored while its button is hidden.

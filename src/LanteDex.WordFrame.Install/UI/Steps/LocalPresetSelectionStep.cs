@@ -26,8 +26,8 @@ namespace LanteDex.WordFrame.Install.UI.Steps
         {
             Form = form;
             // Form has to be set first, because both button calls go through it.
-            Form.ShowButtons(default(InstallerButtonType), InstallerButtonType.Back, InstallerButtonType.Next);
-            Form.EnableButtons(default(InstallerButtonType), InstallerButtonType.Back, InstallerButtonType.Next);
+            Form.ShowButtons(InstallerButtonType.Cancel, InstallerButtonType.Back, InstallerButtonType.Next);
+            Form.EnableButtons(InstallerButtonType.Cancel, InstallerButtonType.Back, InstallerButtonType.Next);
             SetSelection();
             base.Initialize(form, workflowAction);
         }

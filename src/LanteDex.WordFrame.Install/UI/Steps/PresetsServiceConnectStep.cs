@@ -100,7 +100,7 @@ namespace LanteDex.WordFrame.Install.UI.Steps
             }
 
             // Only Back stays enabled until the connection result arrives.
-            this.Form.EnableButtons(new InstallerButtonType[1] { InstallerButtonType.Back });
+            this.Form.EnableButtons(InstallerButtonType.Back);
 
             // Connect is called after the handlers are attached so its events are not missed.
             this.webInstallPresetManager.Connect();
@@ -142,7 +142,7 @@ namespace LanteDex.WordFrame.Install.UI.Steps
             }
             else
             {
-                this.Form.EnableButtons(new InstallerButtonType[2] { InstallerButtonType.Back, InstallerButtonType.Next });
+                this.Form.EnableButtons(InstallerButtonType.Back, InstallerButtonType.Next);
 
                 Tracer.WriteLine("Connection to template repository established.");
                 this.Form.Installer.MoveToNextStep();
