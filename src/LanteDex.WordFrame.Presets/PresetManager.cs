@@ -219,16 +219,16 @@ namespace LanteDex.WordFrame.Presets
         /// Creates a stream of the new database backup file (unique name in subfolder).
         /// </summary>
         /// <param name="databaseName">The database name to use when creating the database file name.</param>
-        /// <param name="tempWorkingFolder">The full path to the temporary working folder.</param>
+        /// <param name="backupFolder">The full path to the folder of the database backups.</param>
         /// <returns>The database backup file output stream.</returns>
-        private static Stream CreateDatabaseBackupFileStream(string databaseName, string tempWorkingFolder)
+        private static Stream CreateDatabaseBackupFileStream(string databaseName, string backupFolder)
         {
-            string output = Path.Combine(tempWorkingFolder, databaseName + ".bak");
+            string output = Path.Combine(backupFolder, databaseName + ".bak");
 
             if (File.Exists(output))
             {
                 return CreateDatabaseBackupFileStream(string.Concat(databaseName, "_", Guid.NewGuid()),
-                    tempWorkingFolder);
+                    backupFolder);
             }
 
             return File.Create(output);
@@ -351,7 +351,7 @@ namespace LanteDex.WordFrame.Presets
         /// <returns></returns>
         public PresetInfo LoadPresetInformation(string presetFilePath, NetworkCredentials credentials)
         {
-            byte[] preseetXmlInBytes;
+            byte[] presetXmlBytes;
 
             long fileLength;
             // Check if the impersonation is needed.
@@ -372,8 +372,8 @@ namespace LanteDex.WordFrame.Presets
                         var presetXmlFileLength = reader.ReadInt64();
 
                         // Extract the XML file.
-                        preseetXmlInBytes = new byte[presetXmlFileLength];
-                        reader.Read(preseetXmlInBytes, 0, (int)presetXmlFileLength);
+                        presetXmlBytes = new byte[presetXmlFileLength];
+                        reader.Read(presetXmlBytes, 0, (int)presetXmlFileLength);
 
                         presetFileStream.Close();
                     }
@@ -393,15 +393,15 @@ namespace LanteDex.WordFrame.Presets
                     var presetXmlFileLength = reader.ReadInt64();
 
                     // Extract the XML file.
-                    preseetXmlInBytes = new byte[presetXmlFileLength];
-                    reader.Read(preseetXmlInBytes, 0, (int)presetXmlFileLength);
+                    presetXmlBytes = new byte[presetXmlFileLength];
+                    reader.Read(presetXmlBytes, 0, (int)presetXmlFileLength);
 
                     presetFileStream.Close();
                 }
             }
 
 
-            XDocument presetInfoInXdocument = XDocument.Parse(new StreamReader(new MemoryStream(preseetXmlInBytes)).ReadToEnd());
+            XDocument presetInfoInXdocument = XDocument.Parse(new StreamReader(new MemoryStream(presetXmlBytes)).ReadToEnd());
 
             PresetInfo presetInfo = new PresetInfo();
             presetInfo.Name = presetInfoInXdocument.Element("WordFramePreset").Element("Name").Value;
@@ -848,25 +848,24 @@ namespace LanteDex.WordFrame.Presets
                                       "\r\nFROM\twf_application " +
                                       "\r\nWHERE wf_sql_connection_string_id IS NOT NULL";
                     cmd.Parameters.Clear();
-                    DataTable conSQLStringDt = new DataTable();
-                    new SqlDataAdapter(cmd).Fill(conSQLStringDt);
-                    for (int j = 0; j < conSQLStringDt.Rows.Count; j++)
+                    DataTable applicationDt = new DataTable();
+                    new SqlDataAdapter(cmd).Fill(applicationDt);
+                    for (int j = 0; j < applicationDt.Rows.Count; j++)
                     {
                         foreach (DatabaseInfo databaseInfo in presetInfo.DatabaseInfoCollection)
                         {
                             if (databaseInfo.SqlConnectionStringID ==
-                                new Guid(conSQLStringDt.Rows[j]["wf_sql_connection_string_id"].ToString()) &&
-                                databaseInfo.DatabaseName == conSQLStringDt.Rows[j]["sql_database_name"].ToString())
+                                new Guid(applicationDt.Rows[j]["wf_sql_connection_string_id"].ToString()) &&
+                                databaseInfo.DatabaseName == applicationDt.Rows[j]["sql_database_name"].ToString())
                             {
                                 bool dbRenamed = !string.IsNullOrEmpty(databaseInfo.RestoreAsDatabaseName);
                                 string values = string.Format("{0}{1}", "wf_sql_connection_string_id = @connection_string_id",
                                     dbRenamed ? ", sql_database_name = @sql_database_name" : string.Empty);
 
                                 // Update 
-                                string commandText = string.Format("UPDATE wf_application SET {0} WHERE wf_application_id = @wf_application_id", values);
-                                cmd.CommandText = commandText;
+                                cmd.CommandText = string.Format("UPDATE wf_application SET {0} WHERE wf_application_id = @wf_application_id", values);
                                 cmd.Parameters.Clear();
-                                cmd.Parameters.Add(new SqlParameter("@wf_application_id", new Guid(conSQLStringDt.Rows[j]["wf_application_id"].ToString())));
+                                cmd.Parameters.Add(new SqlParameter("@wf_application_id", new Guid(applicationDt.Rows[j]["wf_application_id"].ToString())));
                                 cmd.Parameters.Add(new SqlParameter("@connection_string_id", overallCoreConnectionStringId));
                                 if (dbRenamed)
                                 {
@@ -996,12 +995,11 @@ namespace LanteDex.WordFrame.Presets
 
                                 string values = string.Format("{0}{1}{2}",
                                     updateRequired ? "wf_sql_connection_string_id = @connection_string_id" : string.Empty,
-                                    updateRequired && dbRenamed != false ? ", " : string.Empty,
+                                    updateRequired && dbRenamed ? ", " : string.Empty,
                                     dbRenamed ? "sql_database_name = @sql_database_name" : string.Empty);
 
                                 // Update 
-                                string commandText = string.Format("UPDATE wf_application SET {0} WHERE wf_application_id = @wf_application_id;", values);
-                                cmd.CommandText = commandText;
+                                cmd.CommandText = string.Format("UPDATE wf_application SET {0} WHERE wf_application_id = @wf_application_id;", values);
                                 cmd.Parameters.Clear();
                                 cmd.Parameters.Add(
                                     new SqlParameter("@wf_application_id",
@@ -1133,7 +1131,7 @@ namespace LanteDex.WordFrame.Presets
         /// <param name="destination">The destination stream.</param>
         private static void StreamCopy(Stream source, Stream destination)
         {
-            long bufferLength = 10485760;
+            long bufferLength = DatabaseUtil.TRANSFER_BUFFER_SIZE;
             if (source.Length < bufferLength)
             {
                 bufferLength = source.Length;

@@ -13,7 +13,7 @@ namespace LanteDex.WordFrame.Presets.Utils
     public class DatabaseUtil
     {
         private const int MAX_TRANSFER_CHUNK = 1048576000;  //1GB
-        private const int TRANSFER_BUFFER_SIZE = 10485760; // 10MB
+        internal const int TRANSFER_BUFFER_SIZE = 10485760; // 10MB
 
 		#region Back database
         public static void BackupDatabase(string databaseName, string sqlConnectionString, Stream outputStream)
@@ -117,13 +117,13 @@ namespace LanteDex.WordFrame.Presets.Utils
             // Get number of chunks from newly created temp table
             command.CommandText = "SELECT MAX( ID ) FROM ##" + tempDatabase;
             adapter = new SqlDataAdapter(command);
-            DataTable maxID = new DataTable();
-            adapter.Fill(maxID);
+            DataTable maxIdTable = new DataTable();
+            adapter.Fill(maxIdTable);
 
             // Read all chunks in to the output stream
-            int chunkID = (int)maxID.Rows[0][0];
+            int chunkCount = (int)maxIdTable.Rows[0][0];
 
-            for (int i = 1; i <= chunkID; i++)
+            for (int i = 1; i <= chunkCount; i++)
             {
                 long bufferSize = TRANSFER_BUFFER_SIZE;
 
@@ -686,20 +686,20 @@ END
         /// <param name="sqlServerBackupFolder">The SQL server backup folder.</param>
         private static void UploadDBFSConOnSQLServer(SqlConnection connection, string sqlServerBackupFolder)
         {
-            var tempTableNamePrefix = "UPLOAD_" + GetUniqueIdentifier();
+            var tempTableName = "UPLOAD_" + GetUniqueIdentifier();
 
             SqlCommand command = new SqlCommand();
             command.Connection = connection;
 
-            string commandText = String.Format("IF OBJECT_ID('tempdb..##{0}') IS NOT NULL DROP TABLE ##{0}", tempTableNamePrefix);
+            string commandText = String.Format("IF OBJECT_ID('tempdb..##{0}') IS NOT NULL DROP TABLE ##{0}", tempTableName);
             command.CommandText = commandText;
             command.ExecuteNonQuery();
 
-            commandText = String.Format("CREATE TABLE ##{0} (ID int, bck VARBINARY(MAX))", tempTableNamePrefix);
+            commandText = String.Format("CREATE TABLE ##{0} (ID int, bck VARBINARY(MAX))", tempTableName);
             command.CommandText = commandText;
             command.ExecuteNonQuery();
 
-            commandText = String.Format("INSERT INTO ##{0} VALUES( 1, CAST( N'0x' AS varbinary(MAX)) )", tempTableNamePrefix);
+            commandText = String.Format("INSERT INTO ##{0} VALUES( 1, CAST( N'0x' AS varbinary(MAX)) )", tempTableName);
             command.CommandText = commandText;
             command.ExecuteNonQuery();
 
@@ -707,7 +707,7 @@ END
             Stream inputStream = ResourceManager.GetDBFSCON();
             long bufferSize = TRANSFER_BUFFER_SIZE;
 
-            SqlDatabaseStream stream = new SqlDatabaseStream(connection, String.Format("##{0}", tempTableNamePrefix), "bck", "ID", "1");
+            SqlDatabaseStream stream = new SqlDatabaseStream(connection, String.Format("##{0}", tempTableName), "bck", "ID", "1");
             if (inputStream.Length < bufferSize)
                 bufferSize = inputStream.Length;
 
@@ -748,12 +748,12 @@ END
 EXEC sp_OAMethod @ObjectToken, 'SaveToFile', NULL, '{1}'
 EXEC sp_OAMethod @ObjectToken, 'Close'
 EXEC sp_OADestroy @ObjectToken"
-                , tempTableNamePrefix, sqlServerBackupFolder + "\\dbfscon.exe");
+                , tempTableName, sqlServerBackupFolder + "\\dbfscon.exe");
             command.CommandText = commandText;
             command.ExecuteNonQuery();
             DatabaseUtil.EnableOleAutomationProcedures(connection, false);
 
-            commandText = String.Format("DROP TABLE ##{0}", tempTableNamePrefix);
+            commandText = String.Format("DROP TABLE ##{0}", tempTableName);
             command.CommandText = commandText;
             command.ExecuteNonQuery();
         }

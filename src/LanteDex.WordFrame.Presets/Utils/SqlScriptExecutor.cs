@@ -122,8 +122,8 @@ USE {0}
         /// <param name="databaseName">Имя БД.</param>
         /// <param name="lockDatabase">Заблокировать БД на время выполнения скрипта?</param>
         /// <param name="transactional">Выполнить скрипт транзакционно?</param>
-        /// <param name="skipExcetions">True - пропускает ошибки выполнения инструкций</param>
-        public void ExecuteScript(string script, string databaseName, bool lockDatabase, bool transactional, bool skipExcetions)
+        /// <param name="skipExceptions">True - пропускает ошибки выполнения инструкций</param>
+        public void ExecuteScript(string script, string databaseName, bool lockDatabase, bool transactional, bool skipExceptions)
         {
             System.Data.SqlClient.SqlConnection sqlConnection = new SqlConnection(SqlConnectionString);
             SqlTransaction transaction = null;
@@ -168,7 +168,7 @@ USE {0}
                         {
                             // With skipping on, a failed statement is ignored and the loop goes
                             // on. The transaction, if any, still commits at the end.
-                            if (!skipExcetions)
+                            if (!skipExceptions)
                             {
                                 throw;
                             }
